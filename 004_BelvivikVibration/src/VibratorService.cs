@@ -70,10 +70,10 @@ namespace Belvivik.Vibration
             _storage = storages.GetStorage<IVibrationStorage>();
             _analytics = analytics.GetAnalytics<IVibrationAnalytics>();
 
-            // Starts on the built-in motor, but Device_StateChanged is not attached here, so this
-            // first device's start and stop do not drive the countdown or analytics until
-            // SetDevice runs.
+            // Starts on the built-in motor, hooked like every later device, so its start and stop
+            // drive the countdown and analytics.
             Device = new MobileDevice(platformVibrator);
+            Device.DeviceStateChanged += Device_StateChanged;
 
             // Sets the field directly, so no DeactivationTimerChanged event is raised during
             // construction. A stored value of 5 gives 00:05:00.

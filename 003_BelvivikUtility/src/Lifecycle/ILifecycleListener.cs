@@ -1,5 +1,4 @@
 using Android.App;
-using Android.Content.Res;
 using Android.Graphics;
 using Android.OS;
 using Android.Views;

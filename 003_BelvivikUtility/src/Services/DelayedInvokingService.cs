@@ -43,8 +43,8 @@ public class DelayedInvokingService : IDelayedInvokingService
 
             await Task.Delay(delay_ms);
             // Runs whatever is stored when the delay ends, which may be a replacement set by a
-            // later call.
-            _delayedActionMethodQue[actionName]?.Invoke();
+            // later call; without a stored action, the call's own method runs.
+            _delayedActionMethodQue.GetValueOrDefault(actionName, () => instance.GetType().GetMethod(methodName)?.Invoke(instance, methodParameters))?.Invoke();
             _delayedActionMethodQue.Remove(actionName);
         }
         else if (overrideAction)
@@ -69,7 +69,7 @@ public class DelayedInvokingService : IDelayedInvokingService
             }
 
             await Task.Delay(delay_ms);
-            _delayedActionMethodQue[actionName]?.Invoke();
+            _delayedActionMethodQue.GetValueOrDefault(actionName, action)?.Invoke();
             _delayedActionMethodQue.Remove(actionName);
         }
         else if (overrideAction)
@@ -91,7 +91,7 @@ public class DelayedInvokingService : IDelayedInvokingService
             }
 
             await Task.Delay(delay_ms);
-            await _delayedAsyncFuncMethodQue[actionName]();
+            await _delayedAsyncFuncMethodQue.GetValueOrDefault(actionName, action)();
             // Removal waits for the awaited action, so the key stays pending while the action
             // runs.
             _delayedAsyncFuncMethodQue.Remove(actionName);

@@ -5,7 +5,7 @@ namespace Belvivik.Vibration.Core
 	/// <summary>
 	/// The tick data: time since the previous tick and the time it was dispatched.
 	/// </summary>
-	public class ClockTickEventArgs : EventArgs
+	public class ClockTickEventArgs : System.EventArgs
 	{
 		public DateTime EventFiredTimeStamp { get; }
 		/// <summary>

@@ -58,7 +58,7 @@ namespace Belvivik.Vibration.Core
         
         public bool IsRunning { get; private set; }
         public bool IsPaused { get; private set; }
-        public virtual int PatternIndex => IntervalIndex;
+        public virtual int PatternIndex { get => IntervalIndex; protected set => IntervalIndex = value; }
 
         public virtual int IntervalIndex
         {
@@ -151,7 +151,7 @@ namespace Belvivik.Vibration.Core
                 throw new ArgumentOutOfRangeException(nameof(pattern), 0, "The array must not be empty, at least 1 value is required.");
             }
 
-            if (pattern.IntervalReadMode == IntervalReadMode.SequentialMode && pattern.Intervals.Count < 2)
+            if (pattern.IntervalReadMode == IntervalReadMode.PatternIOMode && pattern.Intervals.Count < 2)
             {
                 throw new ArgumentOutOfRangeException(nameof(pattern), pattern.Intervals.Count, "The array must contain at least 2 interval values when the read mode is set to pattern IO mode.");
             }

@@ -8,17 +8,17 @@ public interface IEngine : IDisposable
 	/// <summary>
 	/// An event to get a notification before an engine event was called.
 	/// </summary>
-	event EventHandler<EventArgs> BeforeEngineTick;
+	event EventHandler<System.EventArgs> BeforeEngineTick;
 
 	/// <summary>
 	/// Occurs when [engine tick].
 	/// </summary>
-	event EventHandler<EventArgs> EngineTick;
+	event EventHandler<System.EventArgs> EngineTick;
 
 	/// <summary>
 	/// An event to get a notification after an engine event was called.
 	/// </summary>
-	event EventHandler<EventArgs> AfterEngineTick;
+	event EventHandler<System.EventArgs> AfterEngineTick;
 
 	/// <summary>
 	/// Gets the minimum interval value in ms.

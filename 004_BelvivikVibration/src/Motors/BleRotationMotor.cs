@@ -92,9 +92,9 @@ public class BleRotationMotor : MotorBase
     {
         get
         {
-            if (IntervalReadMode == IntervalReadMode.PatternValue)
+            if (IntervalReadMode == IntervalReadMode.PatternIOMode)
             {
-                return Pattern.Pattern[PatternIndex] == RotatorDirection.Stop ? 0 : 1;
+                return Pattern.Pattern[PatternIndex] == RotatorDirection.None ? 0 : 1;
             }
 
             return base.IntervalIndex;

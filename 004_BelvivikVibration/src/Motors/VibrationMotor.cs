@@ -69,7 +69,7 @@ public abstract class VibrationMotor : MotorBase
     {
         get
         {
-            if (IntervalReadMode == IntervalReadMode.PatternValue)
+            if (IntervalReadMode == IntervalReadMode.PatternIOMode)
             {
                 // In pattern-value mode, on steps use interval 0 and off steps interval 1.
                 return Pattern.Pattern[PatternIndex] ? 0 : 1;
