@@ -14,9 +14,15 @@ namespace Belvivik.Tests;
 /// </summary>
 public sealed class TestHost : MauiApplication
 {
+    private Action<IServiceCollection>? _register;
+
     public TestAppStorage AppStorage { get; } = new();
 
-    public static TestHost Start(bool fullAccess = false)
+    /// <summary>
+    /// Builds and creates the app; register adds the app's own services, such as lifecycle
+    /// listeners.
+    /// </summary>
+    public static TestHost Start(bool fullAccess = false, Action<IServiceCollection>? register = null)
     {
         Environment.SetEnvironmentVariable(Microsoft.Maui.Storage.FileSystem.AppDataVariable,
             Directory.CreateTempSubdirectory("belvivik-test-").FullName);
@@ -24,7 +30,7 @@ public sealed class TestHost : MauiApplication
         Vibrator.ClearCalls();
         Analytics.ClearEvents();
 
-        var host = new TestHost();
+        var host = new TestHost { _register = register };
         host.AppStorage.HasFullAccess = fullAccess;
         host.OnCreate();
         return host;
@@ -45,6 +51,7 @@ public sealed class TestHost : MauiApplication
             .ConfigureUtility()
             .ConfigureVibration();
         builder.Services.AddSingleton<IAppStorage>(AppStorage);
+        _register?.Invoke(builder.Services);
         return builder.Build();
     }
 
