@@ -58,13 +58,13 @@ public sealed class TestHost : MauiApplication
     /// <summary>
     /// Polls until the condition holds; fails after the time-out.
     /// </summary>
-    public static void WaitUntil(Func<bool> condition, int timeoutMs = 10000)
+    public static async Task WaitUntil(Func<bool> condition, int timeoutMs = 10000)
     {
         var watch = System.Diagnostics.Stopwatch.StartNew();
         while (!condition())
         {
             Assert.True(watch.ElapsedMilliseconds < timeoutMs, "timed out waiting for the condition");
-            Thread.Sleep(20);
+            await Task.Delay(20);
         }
     }
 }

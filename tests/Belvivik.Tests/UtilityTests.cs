@@ -49,15 +49,15 @@ public class UtilityTests
     {
     }
 
-    public void Resumed()
+    public sealed class Counter
     {
-        ResumedCalls++;
+        public int Calls { get; private set; }
+
+        public void Increment() => Calls++;
     }
 
-    private int ResumedCalls { get; set; }
-
     [Fact]
-    public void U1_ConfigureUtility_RegistersServicesAndHooksActivityResult()
+    public async Task U1_ConfigureUtility_RegistersServicesAndHooksActivityResult()
     {
         var host = TestHost.Start();
         Assert.NotNull(host.Get<IActionInvokingQueService>());
@@ -71,7 +71,7 @@ public class UtilityTests
         var data = new Android.Content.Intent();
         new TestActivity().OnActivityResult(42, Android.App.Result.Ok, data);
 
-        TestHost.WaitUntil(() => received != null);
+        await TestHost.WaitUntil(() => received != null);
         Assert.Equal(42, received!.RequestCode);
         Assert.Equal((int)Android.App.Result.Ok, received.ResultCode);
         Assert.Same(data, received.Data);
@@ -95,7 +95,7 @@ public class UtilityTests
     }
 
     [Fact]
-    public void U3_ActionQue_RunsOnMainThreadWhileResumedAndQueuesLatestWhilePaused()
+    public async Task U3_ActionQue_RunsOnMainThreadWhileResumedAndQueuesLatestWhilePaused()
     {
         var host = TestHost.Start();
         var que = host.Get<IActionInvokingQueService>();
@@ -105,19 +105,19 @@ public class UtilityTests
 
         activity.OnResume();
         que.InvokeAction("now", true, () => { onMainThread = MainThread.IsMainThread; ran.Add("now"); });
-        TestHost.WaitUntil(() => ran.Contains("now"));
+        await TestHost.WaitUntil(() => ran.Contains("now"));
         Assert.True(onMainThread);
 
         activity.OnPause();
         que.InvokeAction("queued", true, () => ran.Add("first"));
         que.InvokeAction("queued", true, () => ran.Add("latest"));
         que.InvokeAction("dropped", false, () => ran.Add("dropped"));
-        Thread.Sleep(300);
+        await Task.Delay(300);
         Assert.Equal(new[] { "now" }, ran);
 
         activity.OnResume();
-        TestHost.WaitUntil(() => ran.Count == 2);
-        Thread.Sleep(300);
+        await TestHost.WaitUntil(() => ran.Count == 2);
+        await Task.Delay(300);
         Assert.Equal(new[] { "now", "latest" }, ran);
     }
 
@@ -131,7 +131,7 @@ public class UtilityTests
         new Other.ForeignActivity().OnResume();
         que.InvokeAction("foreign", false, () => ran = true);
         await que.InvokeActionAsync("foreign", false, () => { ran = true; return Task.CompletedTask; });
-        Thread.Sleep(200);
+        await Task.Delay(200);
         Assert.False(ran);
 
         Assert.Throws<ArgumentNullException>(() => que.InvokeAction(null!, true, () => { }));
@@ -155,13 +155,13 @@ public class UtilityTests
         await que.InvokeActionAsync("kept", true, () => { ran.Add("kept"); return Task.CompletedTask; });
 
         activity.OnResume();
-        TestHost.WaitUntil(() => ran.Count == 1);
-        Thread.Sleep(200);
+        await TestHost.WaitUntil(() => ran.Count == 1);
+        await Task.Delay(200);
         Assert.Equal(new[] { "kept" }, ran);
     }
 
     [Fact]
-    public void U4_DelayedInvoking_RunsAfterDelayWithAndWithoutBlocking()
+    public async Task U4_DelayedInvoking_RunsAfterDelayWithAndWithoutBlocking()
     {
         var delayed = TestHost.Start().Get<IDelayedInvokingService>();
         var ran = new List<string>();
@@ -173,8 +173,8 @@ public class UtilityTests
         delayed.DelayMethodInvokation(100, "replaced", () => ran.Add("new"), overrideAction: true);
         Assert.Empty(ran);
 
-        TestHost.WaitUntil(() => ran.Count == 3);
-        Thread.Sleep(200);
+        await TestHost.WaitUntil(() => ran.Count == 3);
+        await Task.Delay(200);
         Assert.Equal(new[] { "blocked", "new", "plain" }, ran.Order());
     }
 
@@ -182,11 +182,12 @@ public class UtilityTests
     public async Task U4_DelayedInvoking_ByMethodNameAndAsync()
     {
         var delayed = TestHost.Start().Get<IDelayedInvokingService>();
+        var counter = new Counter();
 
-        delayed.DelayMethodInvokation(50, this, nameof(Resumed));
-        delayed.DelayMethodInvokation(50, this, nameof(Resumed), block_other_calls: true);
-        delayed.DelayMethodInvokation(50, this, nameof(Resumed));
-        TestHost.WaitUntil(() => ResumedCalls == 2);
+        delayed.DelayMethodInvokation(50, counter, nameof(Counter.Increment));
+        delayed.DelayMethodInvokation(50, counter, nameof(Counter.Increment), block_other_calls: true);
+        delayed.DelayMethodInvokation(50, counter, nameof(Counter.Increment));
+        await TestHost.WaitUntil(() => counter.Calls == 2);
 
         var asyncRan = new List<string>();
         var first = delayed.DelayMethodInvokationAsync(50, "async", () => { asyncRan.Add("old"); return Task.CompletedTask; }, block_other_calls: true);
@@ -194,8 +195,8 @@ public class UtilityTests
         await first;
         await delayed.DelayMethodInvokationAsync(10, "unblocked", () => { asyncRan.Add("unblocked"); return Task.CompletedTask; });
         Assert.Equal(new[] { "new", "unblocked" }, asyncRan);
-        Thread.Sleep(200);
-        Assert.Equal(2, ResumedCalls);
+        await Task.Delay(200);
+        Assert.Equal(2, counter.Calls);
     }
 
     [Fact]

@@ -46,7 +46,7 @@ public class VibrationTests
     }
 
     [Fact]
-    public void V2_SeedPatternOnPhoneVibrator_VibratesPausesResumesAndCancelsOnStop()
+    public async Task V2_SeedPatternOnPhoneVibrator_VibratesPausesResumesAndCancelsOnStop()
     {
         var host = TestHost.Start();
         var service = host.Get<IVibratorService>();
@@ -56,23 +56,23 @@ public class VibrationTests
         service.Device!.Start();
         // Stroke is on for 400 ms, then off for 600 ms: one vibration per second, each lasting its
         // interval plus the 100 ms gap filler.
-        TestHost.WaitUntil(() => Vibrations.Count >= 2);
+        await TestHost.WaitUntil(() => Vibrations.Count >= 2);
         Assert.All(Vibrations, milliseconds => Assert.Equal(500, milliseconds));
 
         service.Device.Pause();
         var paused = Vibrations.Count;
-        Thread.Sleep(1500);
+        await Task.Delay(1500);
         Assert.Equal(paused, Vibrations.Count);
 
         service.Device.Resume();
-        TestHost.WaitUntil(() => Vibrations.Count > paused);
+        await TestHost.WaitUntil(() => Vibrations.Count > paused);
 
         service.Device.Stop();
         Assert.Equal("cancel", TestHost.Vibrator.Calls.Last().Kind);
     }
 
     [Fact]
-    public void V3_DeactivationTimer_WithFullAccessCountsDownAndStopsTheDevice()
+    public async Task V3_DeactivationTimer_WithFullAccessCountsDownAndStopsTheDevice()
     {
         var host = TestHost.Start(fullAccess: true);
         var service = host.Get<IVibratorService>();
@@ -85,17 +85,17 @@ public class VibrationTests
 
         service.SetVibrationPattern(new[] { OnOff([true, false], [300, 300]) });
         service.Device!.Start();
-        TestHost.WaitUntil(() => { lock (times) return times.Contains(TimeSpan.FromSeconds(59)); });
+        await TestHost.WaitUntil(() => { lock (times) return times.Contains(TimeSpan.FromSeconds(59)); });
         Assert.True(service.Device.IsVibratorRunning);
 
         Storage(host).TimerTimeToElapse = 0;
         service.UpdateDeactivationTimer();
-        TestHost.WaitUntil(() => ranOut);
+        await TestHost.WaitUntil(() => ranOut);
         Assert.False(service.Device.IsVibratorRunning);
     }
 
     [Fact]
-    public void V3_DeactivationTimer_StaysOffWithoutFullAccess()
+    public async Task V3_DeactivationTimer_StaysOffWithoutFullAccess()
     {
         var host = TestHost.Start(fullAccess: false);
         var service = host.Get<IVibratorService>();
@@ -106,7 +106,7 @@ public class VibrationTests
 
         service.SetVibrationPattern(new[] { OnOff([true, false], [300, 300]) });
         service.Device!.Start();
-        Thread.Sleep(2500);
+        await Task.Delay(2500);
 
         Assert.False(Storage(host).IsTimerEnabled);
         Assert.False(ranOut);
@@ -139,13 +139,13 @@ public class VibrationTests
     }
 
     [Fact]
-    public void V5_Engine_ClampsIntervalsAndWrapsTheIndex()
+    public async Task V5_Engine_ClampsIntervalsAndWrapsTheIndex()
     {
         var device = TestHost.Start().Get<IVibratorService>().Device!;
 
         device.SetPattern(new[] { OnOff([true, true, true], [100, 400, 5000]) });
         device.Start();
-        TestHost.WaitUntil(() => Vibrations.Count >= 4);
+        await TestHost.WaitUntil(() => Vibrations.Count >= 4);
         device.Stop();
 
         // Each vibration lasts its clamped interval (300..1000 ms) plus 100 ms; the fourth wraps.
@@ -154,13 +154,13 @@ public class VibrationTests
     }
 
     [Fact]
-    public void V5_Engine_PatternIOModeReadsTheIntervalByStepValue()
+    public async Task V5_Engine_PatternIOModeReadsTheIntervalByStepValue()
     {
         var device = TestHost.Start().Get<IVibratorService>().Device!;
 
         device.SetPattern(new[] { OnOff([true, false, true, true], [300, 800], IntervalReadMode.PatternIOMode) });
         device.Start();
-        TestHost.WaitUntil(() => Vibrations.Count >= 3);
+        await TestHost.WaitUntil(() => Vibrations.Count >= 3);
         device.Stop();
 
         // On steps always take interval 0; sequential reading would give the last one 900 ms.
@@ -179,7 +179,7 @@ public class VibrationTests
     }
 
     [Fact]
-    public void V5_EngineSynchronizer_DrivesEnginesByTheirOwnIntervals()
+    public async Task V5_EngineSynchronizer_DrivesEnginesByTheirOwnIntervals()
     {
         TestHost.Start();
         using var synchronizer = new EngineSynchronizer();
@@ -193,10 +193,10 @@ public class VibrationTests
         fast.Start();
         slow.Start();
         synchronizer.Start();
-        TestHost.WaitUntil(() => slow.Ticks >= 3);
+        await TestHost.WaitUntil(() => slow.Ticks >= 3);
         slow.Pause();
         var slowPaused = slow.Ticks;
-        TestHost.WaitUntil(() => fast.Ticks >= 10);
+        await TestHost.WaitUntil(() => fast.Ticks >= 10);
         synchronizer.Stop();
 
         Assert.Equal(slowPaused, slow.Ticks);
@@ -205,14 +205,14 @@ public class VibrationTests
     }
 
     [Fact]
-    public void V6_Motors_ConvertRotationPatternsForThePhone()
+    public async Task V6_Motors_ConvertRotationPatternsForThePhone()
     {
         var device = TestHost.Start().Get<IVibratorService>().Device!;
         var rotation = new RotationPattern(2) { Pattern = [RotatorDirection.CounterClockwise, RotatorDirection.None], Intervals = [300, 300], Amplitude = [255] };
 
         device.SetPattern(new[] { rotation });
         device.Start();
-        TestHost.WaitUntil(() => Vibrations.Count >= 2);
+        await TestHost.WaitUntil(() => Vibrations.Count >= 2);
         device.Stop();
 
         Assert.Equal(new long[] { 400, 400 }, Vibrations.Take(2));
@@ -247,7 +247,7 @@ public class VibrationTests
     }
 
     [Fact]
-    public void V6_Motors_SuppressionAndSimulationMotors()
+    public async Task V6_Motors_SuppressionAndSimulationMotors()
     {
         var device = TestHost.Start().Get<IVibratorService>().Device!;
         device.SetPattern(new[] { OnOff([true, true], [300, 300]) });
@@ -256,7 +256,7 @@ public class VibrationTests
         Assert.Throws<ArgumentOutOfRangeException>(() => device.SetAmplitude(-1, 0, 0));
         Assert.True(device.SuppressDevice(true));
         device.Start();
-        Thread.Sleep(800);
+        await Task.Delay(800);
         device.Stop();
         Assert.Empty(Vibrations);
 

@@ -21,7 +21,7 @@ public class RestService : IRestApiService
     private readonly HttpClient _client;
     private readonly ICrashlytics _crashlytics;
 
-    private const string RestEndpoint = "https://api.vendor.example/client";
+    private static string RestEndpoint => Environment.GetEnvironmentVariable("BELVIVIK_REST_ENDPOINT") ?? "https://api.vendor.example/client";
     private const string MinimumRemoteVersionAndroid = "minimumandroidversion";
     private const string MinimumRemoteVersionIos = "minimumiosversion";
 

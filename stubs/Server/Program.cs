@@ -1,0 +1,2 @@
+// Stand-in for the vendor's backend; see StandInServer.
+Belvivik.Stubs.Server.StandInServer.Create(args).Run();
