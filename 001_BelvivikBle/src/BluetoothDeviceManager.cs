@@ -39,7 +39,7 @@ public class BluetoothDeviceManager : DeviceSubtypeManager, IDisposable
 
         // Resolved from the MAUI service container, so this must be built after the application
         // and its handler exist, or the constructor throws.
-        var adapter = ((Microsoft.Maui.Controls.Application.Current as Microsoft.Maui.Controls.IApplication))
+        var adapter = ((Microsoft.Maui.Controls.Application.Current as Microsoft.Maui.IApplication))
             ?.Handler?.MauiContext
             ?.Services.GetRequiredService<IAdapter>();
         if (adapter is null)

@@ -1,3 +1,4 @@
+using Belvivik.Ble.Extensions;
 using Belvivik.Storage;
 using Belvivik.Utility.Extensions;
 using Belvivik.Vibration.Extensions;
@@ -19,7 +20,8 @@ public class MainApplication : MauiApplication
         var builder = MauiApp.CreateBuilder();
         builder.UseMauiApp<App>()
             .ConfigureUtility()
-            .ConfigureVibration();
+            .ConfigureVibration()
+            .ConfigureBluetooth();
         builder.Services.AddSingleton<IAppStorage, AppStorage>();
         return builder.Build();
     }

@@ -1,40 +1,126 @@
+using Belvivik.Ble;
+using Belvivik.Ble.Enums;
 using Belvivik.Example;
 using Belvivik.Vibration;
+using Belvivik.Vibration.Patterns;
 using Belvivik.Vibration.Patterns.Data;
 using Firebase.Analytics;
+using Plugin.BLE;
 
-const string Usage = "usage: Belvivik.Example phone <seed pattern name> <seconds>";
+const string Usage = """
+    usage: Belvivik.Example phone <seed pattern name> <seconds>
+           Belvivik.Example toy <toy name> <seed pattern name> <seconds>
+    """;
 
-if (args.Length != 3 || args[0] != "phone" || !int.TryParse(args[2], out var seconds) || seconds < 0)
+BelvivikPattern? FindPattern(string name)
 {
-    Console.Error.WriteLine(Usage);
-    return 2;
+    var pattern = new BelvivikPatternSeedData().FirstOrDefault(seed => seed.Name == name);
+    if (pattern is null)
+    {
+        Console.Error.WriteLine($"No seed pattern is named '{name}'. Known: {string.Join(", ", new BelvivikPatternSeedData().Select(seed => seed.Name))}");
+    }
+
+    return pattern;
 }
 
-var pattern = new BelvivikPatternSeedData().FirstOrDefault(seed => seed.Name == args[1]);
-if (pattern is null)
+MainApplication StartApp()
 {
-    Console.Error.WriteLine($"No seed pattern is named '{args[1]}'. Known: {string.Join(", ", new BelvivikPatternSeedData().Select(seed => seed.Name))}");
-    return 2;
+    var application = new MainApplication();
+    application.OnCreate();
+    new MainActivity().OnResume();
+    return application;
 }
 
-var application = new MainApplication();
-application.OnCreate();
-new MainActivity().OnResume();
-
-var vibratorService = application.Services.GetRequiredService<IVibratorService>();
-vibratorService.SetVibrationPattern(pattern.Patterns.ToList());
-Console.WriteLine($"Playing {pattern.Name} on {vibratorService.Device!.Name} for {seconds} s");
-vibratorService.Device.Start();
-Thread.Sleep(TimeSpan.FromSeconds(seconds));
-vibratorService.Device.Stop();
-
-var vibrator = (Android.OS.Vibrator)Android.App.Application.Context.GetSystemService(Android.Content.Context.VibratorService)!;
-Console.WriteLine($"Vibrator recorded {vibrator.Calls.Count(call => call.Kind == "vibrate")} vibrations and {vibrator.Calls.Count(call => call.Kind == "cancel")} cancel(s)");
-foreach (var analyticsEvent in FirebaseAnalytics.GetInstance(Android.App.Application.Context).Events)
+void Play(IVibratorService vibratorService, BelvivikPattern pattern, int seconds)
 {
-    var parameters = analyticsEvent.Parameters.KeySet().Select(key => $"{key}={analyticsEvent.Parameters.Get(key)}");
-    Console.WriteLine($"Analytics event {analyticsEvent.Name}: {string.Join(", ", parameters)}");
+    vibratorService.SetVibrationPattern(pattern.Patterns.ToList());
+    Console.WriteLine($"Playing {pattern.Name} on {vibratorService.Device!.Name} for {seconds} s");
+    vibratorService.Device.Start();
+    Thread.Sleep(TimeSpan.FromSeconds(seconds));
+    vibratorService.Device.Stop();
 }
 
-return 0;
+void PrintAnalytics()
+{
+    foreach (var analyticsEvent in FirebaseAnalytics.GetInstance(Android.App.Application.Context).Events)
+    {
+        var parameters = analyticsEvent.Parameters.KeySet().Select(key => $"{key}={analyticsEvent.Parameters.Get(key)}");
+        Console.WriteLine($"Analytics event {analyticsEvent.Name}: {string.Join(", ", parameters)}");
+    }
+}
+
+// The app's backend is the stand-in server of the README; nothing here reaches the vendor's.
+if (Environment.GetEnvironmentVariable("BELVIVIK_REST_ENDPOINT") is null)
+{
+    Environment.SetEnvironmentVariable("BELVIVIK_REST_ENDPOINT", "http://127.0.0.1:5080/client");
+}
+
+int seconds;
+switch (args)
+{
+    case ["phone", var patternName, var secondsText] when int.TryParse(secondsText, out seconds) && seconds >= 0:
+    {
+        if (FindPattern(patternName) is not BelvivikPattern pattern)
+        {
+            return 2;
+        }
+
+        var application = StartApp();
+        Play(application.Services.GetRequiredService<IVibratorService>(), pattern, seconds);
+
+        var vibrator = (Android.OS.Vibrator)Android.App.Application.Context.GetSystemService(Android.Content.Context.VibratorService)!;
+        Console.WriteLine($"Vibrator recorded {vibrator.Calls.Count(call => call.Kind == "vibrate")} vibrations and {vibrator.Calls.Count(call => call.Kind == "cancel")} cancel(s)");
+        PrintAnalytics();
+        return 0;
+    }
+
+    case ["toy", var toyName, var patternName, var secondsText] when int.TryParse(secondsText, out seconds) && seconds >= 0:
+    {
+        if (FindPattern(patternName) is not BelvivikPattern pattern)
+        {
+            return 2;
+        }
+
+        var toy = StandInRadio.Advertise(toyName);
+        var application = StartApp();
+        var bluetooth = application.Services.GetRequiredService<IBluetoothService>();
+        await bluetooth.StartService();
+
+        var scanned = new TaskCompletionSource();
+        bluetooth.ScanningFinnished += (_, _) => scanned.TrySetResult();
+        bluetooth.KnownBluetoothDevices.CollectionChanged += (_, _) => scanned.TrySetResult();
+        bluetooth.DeviceManager.OnFoundDevice += (_, _) => scanned.TrySetResult();
+        await bluetooth.ScanForDevices();
+        await Task.WhenAny(scanned.Task, Task.Delay(TimeSpan.FromSeconds(20)));
+
+        if (bluetooth.KnownBluetoothDevices.FirstOrDefault(device => device.BluetoothAddress == toy.Id) is not { } found)
+        {
+            await bluetooth.StopScanningForDevices();
+            Console.Error.WriteLine($"No supported toy named '{toyName}' was found.");
+            return 2;
+        }
+
+        Console.WriteLine($"Found {found.Name}; connecting");
+        if (await bluetooth.ConnectToDevice(found) != ConnectionResult.Success)
+        {
+            Console.Error.WriteLine($"Could not connect to {found.Name}.");
+            return 1;
+        }
+
+        Play(application.Services.GetRequiredService<IVibratorService>(), pattern, seconds);
+        await bluetooth.DisconnectFromDevice();
+
+        Console.WriteLine($"{toy.Name} received {toy.Commands.Count} commands:");
+        foreach (var command in toy.Commands)
+        {
+            Console.WriteLine($"  {command.Kind} [{string.Join(", ", command.Speeds)}]");
+        }
+
+        PrintAnalytics();
+        return 0;
+    }
+
+    default:
+        Console.Error.WriteLine(Usage);
+        return 2;
+}

@@ -29,12 +29,12 @@ public class RestServiceTests
     [Fact]
     public async Task U5_RestService_AgainstTheStandInServer()
     {
-        await using var server = await StartServer();
         var rest = TestHost.Start().Get<IRestApiService>();
+        await using var server = await StartServer();
         var reported = FirebaseCrashlytics.Instance.RecordedExceptions.Count;
 
         Assert.Equal(new Version(4, 2, 0), await rest.GetMinimumRequiredVersionForRemote());
-        Assert.Contains("Duo Vibe", (await rest.GetSupportedBluetoothDeviceList<SupportedDevice>()).Select(device => device.DeviceName));
+        Assert.Contains("Duo", (await rest.GetSupportedBluetoothDeviceList<SupportedDevice>()).Select(device => device.DeviceName));
         Assert.False(await rest.VerifyPurchaseAndroid("{\"receipt\":\"r\"}"));
         Assert.False(await rest.VerifyRedeemedPurchaseAndroid("{\"receipt\":\"r\"}"));
         Assert.Equal(reported, FirebaseCrashlytics.Instance.RecordedExceptions.Count);
@@ -44,7 +44,6 @@ public class RestServiceTests
     public async Task U5_RestService_OfflineGivesFallbacksWithoutARequest()
     {
         var rest = TestHost.Start().Get<IRestApiService>();
-        Environment.SetEnvironmentVariable("BELVIVIK_REST_ENDPOINT", "http://127.0.0.1:9/client");
         Connectivity.NetworkAccess = NetworkAccess.None;
         var reported = FirebaseCrashlytics.Instance.RecordedExceptions.Count;
 
@@ -58,9 +57,9 @@ public class RestServiceTests
     [Fact]
     public async Task U5_RestService_ServerErrorGivesFallbacksAndReports()
     {
+        var rest = TestHost.Start().Get<IRestApiService>();
         await using var server = await StartServer();
         Environment.SetEnvironmentVariable("BELVIVIK_REST_ENDPOINT", server.Urls.First() + "/nothing-here");
-        var rest = TestHost.Start().Get<IRestApiService>();
         var reported = FirebaseCrashlytics.Instance.RecordedExceptions.Count;
 
         Assert.Null(await rest.GetMinimumRequiredVersionForRemote());

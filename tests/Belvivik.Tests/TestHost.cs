@@ -1,3 +1,4 @@
+using Belvivik.Ble.Extensions;
 using Belvivik.Storage;
 using Belvivik.Utility.Extensions;
 using Belvivik.Vibration.Extensions;
@@ -26,8 +27,11 @@ public sealed class TestHost : MauiApplication
     {
         Environment.SetEnvironmentVariable(Microsoft.Maui.Storage.FileSystem.AppDataVariable,
             Directory.CreateTempSubdirectory("belvivik-test-").FullName);
+        // Nothing reaches the vendor: a test that needs the stand-in server starts it afterwards.
+        Environment.SetEnvironmentVariable("BELVIVIK_REST_ENDPOINT", "http://127.0.0.1:9/client");
         Microsoft.Maui.Networking.Connectivity.NetworkAccess = Microsoft.Maui.Networking.NetworkAccess.Internet;
         Vibrator.ClearCalls();
+        Plugin.BLE.StandInRadio.Reset();
         Analytics.ClearEvents();
 
         var host = new TestHost { _register = register };
@@ -49,7 +53,8 @@ public sealed class TestHost : MauiApplication
         var builder = MauiApp.CreateBuilder();
         builder.UseMauiApp<TestApp>()
             .ConfigureUtility()
-            .ConfigureVibration();
+            .ConfigureVibration()
+            .ConfigureBluetooth();
         builder.Services.AddSingleton<IAppStorage>(AppStorage);
         _register?.Invoke(builder.Services);
         return builder.Build();

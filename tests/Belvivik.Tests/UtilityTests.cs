@@ -166,12 +166,17 @@ public class UtilityTests
         var delayed = TestHost.Start().Get<IDelayedInvokingService>();
         var ran = new List<string>();
 
-        delayed.DelayMethodInvokation(100, "plain", () => ran.Add("plain"));
-        delayed.DelayMethodInvokation(100, "blocked", () => ran.Add("blocked"), block_other_calls: true);
-        delayed.DelayMethodInvokation(100, "blocked", () => ran.Add("dropped"));
-        delayed.DelayMethodInvokation(100, "replaced", () => ran.Add("old"), block_other_calls: true);
-        delayed.DelayMethodInvokation(100, "replaced", () => ran.Add("new"), overrideAction: true);
-        Assert.Empty(ran);
+        // Called from the main thread, as the app's pages call it.
+        await MainThread.InvokeOnMainThreadAsync(() =>
+        {
+            delayed.DelayMethodInvokation(100, "plain", () => ran.Add("plain"));
+            delayed.DelayMethodInvokation(100, "blocked", () => ran.Add("blocked"), block_other_calls: true);
+            delayed.DelayMethodInvokation(100, "blocked", () => ran.Add("dropped"));
+            delayed.DelayMethodInvokation(100, "replaced", () => ran.Add("old"), block_other_calls: true);
+            delayed.DelayMethodInvokation(100, "replaced", () => ran.Add("new"), overrideAction: true);
+            Assert.Empty(ran);
+            return Task.CompletedTask;
+        });
 
         await TestHost.WaitUntil(() => ran.Count == 3);
         await Task.Delay(200);
@@ -183,18 +188,22 @@ public class UtilityTests
     {
         var delayed = TestHost.Start().Get<IDelayedInvokingService>();
         var counter = new Counter();
-
-        delayed.DelayMethodInvokation(50, counter, nameof(Counter.Increment));
-        delayed.DelayMethodInvokation(50, counter, nameof(Counter.Increment), block_other_calls: true);
-        delayed.DelayMethodInvokation(50, counter, nameof(Counter.Increment));
-        await TestHost.WaitUntil(() => counter.Calls == 2);
-
         var asyncRan = new List<string>();
-        var first = delayed.DelayMethodInvokationAsync(50, "async", () => { asyncRan.Add("old"); return Task.CompletedTask; }, block_other_calls: true);
-        await delayed.DelayMethodInvokationAsync(50, "async", () => { asyncRan.Add("new"); return Task.CompletedTask; }, overrideAction: true);
-        await first;
-        await delayed.DelayMethodInvokationAsync(10, "unblocked", () => { asyncRan.Add("unblocked"); return Task.CompletedTask; });
+
+        await MainThread.InvokeOnMainThreadAsync(async () =>
+        {
+            delayed.DelayMethodInvokation(50, counter, nameof(Counter.Increment));
+            delayed.DelayMethodInvokation(50, counter, nameof(Counter.Increment), block_other_calls: true);
+            delayed.DelayMethodInvokation(50, counter, nameof(Counter.Increment));
+
+            var first = delayed.DelayMethodInvokationAsync(50, "async", () => { asyncRan.Add("old"); return Task.CompletedTask; }, block_other_calls: true);
+            await delayed.DelayMethodInvokationAsync(50, "async", () => { asyncRan.Add("new"); return Task.CompletedTask; }, overrideAction: true);
+            await first;
+            await delayed.DelayMethodInvokationAsync(10, "unblocked", () => { asyncRan.Add("unblocked"); return Task.CompletedTask; });
+        });
+
         Assert.Equal(new[] { "new", "unblocked" }, asyncRan);
+        await TestHost.WaitUntil(() => counter.Calls == 2);
         await Task.Delay(200);
         Assert.Equal(2, counter.Calls);
     }

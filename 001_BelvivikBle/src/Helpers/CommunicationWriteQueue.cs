@@ -1,4 +1,4 @@
-using Belvivik.Utility.Extensions.SystemExtensions;
+using Belvivik.Utility.Extensions;
 
 namespace Belvivik.Ble.Helpers;
 

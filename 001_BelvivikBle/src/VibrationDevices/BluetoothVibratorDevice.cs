@@ -164,8 +164,8 @@ public class BluetoothVibratorDevice : DeviceBase
 
             // A stopped or suppressed rotator is sent as speed 0 with direction true; otherwise
             // true means clockwise.
-            rotatorSpeeds[i] = motor.CurrentPatternValue != RotatorDirection.Stop && !motor.SuppressDeviceMotor
-                                   ? (Math.Round(motor.CurrentAmplitudeValue / 255.0d, 3, MidpointRounding.AwayFromZero), motor.CurrentPatternValue == RotatorDirection.Cw)
+            rotatorSpeeds[i] = motor.CurrentPatternValue != RotatorDirection.None && !motor.SuppressDeviceMotor
+                                   ? (Math.Round(motor.CurrentAmplitudeValue / 255.0d, 3, MidpointRounding.AwayFromZero), motor.CurrentPatternValue == RotatorDirection.Clockwise)
                                    : (0.0d, true);
         }
 
