@@ -1,4 +1,5 @@
 using Belvivik.Ble.Extensions;
+using Belvivik.Remote.Extensions;
 using Belvivik.Storage;
 using Belvivik.Utility.Extensions;
 using Belvivik.Vibration.Extensions;
@@ -21,7 +22,8 @@ public class MainApplication : MauiApplication
         builder.UseMauiApp<App>()
             .ConfigureUtility()
             .ConfigureVibration()
-            .ConfigureBluetooth();
+            .ConfigureBluetooth()
+            .ConfigureRemote();
         builder.Services.AddSingleton<IAppStorage, AppStorage>();
         return builder.Build();
     }

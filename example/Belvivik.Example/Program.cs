@@ -1,7 +1,13 @@
 using Belvivik.Ble;
 using Belvivik.Ble.Enums;
 using Belvivik.Example;
+using Belvivik.Remote;
+using Belvivik.Remote.Abstractions;
+using Belvivik.Remote.Commands;
+using Belvivik.Remote.Extensions;
+using Belvivik.Utility.Extensions;
 using Belvivik.Vibration;
+using Belvivik.Vibration.Devices;
 using Belvivik.Vibration.Patterns;
 using Belvivik.Vibration.Patterns.Data;
 using Firebase.Analytics;
@@ -10,6 +16,8 @@ using Plugin.BLE;
 const string Usage = """
     usage: Belvivik.Example phone <seed pattern name> <seconds>
            Belvivik.Example toy <toy name> <seed pattern name> <seconds>
+           Belvivik.Example remote-device
+           Belvivik.Example remote-controller <pin> <seed pattern name> <seconds>
     """;
 
 BelvivikPattern? FindPattern(string name)
@@ -53,6 +61,11 @@ void PrintAnalytics()
 if (Environment.GetEnvironmentVariable("BELVIVIK_REST_ENDPOINT") is null)
 {
     Environment.SetEnvironmentVariable("BELVIVIK_REST_ENDPOINT", "http://127.0.0.1:5080/client");
+}
+
+if (Environment.GetEnvironmentVariable("BELVIVIK_REMOTE_HUB_URL") is null)
+{
+    Environment.SetEnvironmentVariable("BELVIVIK_REMOTE_HUB_URL", "http://127.0.0.1:5080/remotehub");
 }
 
 int seconds;
@@ -117,6 +130,74 @@ switch (args)
         }
 
         PrintAnalytics();
+        return 0;
+    }
+
+    case ["remote-device"]:
+    {
+        var application = StartApp();
+        var hub = application.Services.GetRequiredService<IRemoteHubService>();
+        var vibratorService = application.Services.GetRequiredService<IVibratorService>();
+        var ended = new TaskCompletionSource();
+        var informed = false;
+        hub.RegistrationSuccess += (_, e) => Console.WriteLine($"Session pin: {e.AuthData.SessionPin}");
+        hub.CommandReceived += (_, e) =>
+        {
+            Console.WriteLine($"Command: {e.Command.ChangedElement}");
+            vibratorService.RegulateVibratorByRemoteCommand(e.Command);
+            if (!informed)
+            {
+                // The first command shows that the controller has joined: tell it what this phone has.
+                informed = true;
+                hub.SendDeviceInformation(new RemoteDeviceInformation { DeviceInfo = DeviceInfo.Parse(vibratorService.Device!), CanRegulateAmplitude = vibratorService.HasAmplitudeControl }).Forget();
+            }
+        };
+        hub.SessionStopped += (_, _) => Console.WriteLine("The controller stopped the session");
+        hub.OnDisconnected += (_, reason) => ended.TrySetResult();
+
+        try
+        {
+            await hub.StartConnectionAs<IRemoteDevice>(null);
+        }
+        catch (Exception exception)
+        {
+            Console.Error.WriteLine($"The remote hub at {Environment.GetEnvironmentVariable("BELVIVIK_REMOTE_HUB_URL")} did not answer: {exception.Message}");
+            return 1;
+        }
+
+        await ended.Task;
+        vibratorService.Device!.Stop();
+        var vibrator = (Android.OS.Vibrator)Android.App.Application.Context.GetSystemService(Android.Content.Context.VibratorService)!;
+        Console.WriteLine($"Session ended; the vibrator recorded {vibrator.Calls.Count(call => call.Kind == "vibrate")} vibrations");
+        return 0;
+    }
+
+    case ["remote-controller", var pinText, var patternName, var secondsText] when int.TryParse(pinText, out var pin) && int.TryParse(secondsText, out seconds) && seconds >= 0:
+    {
+        if (FindPattern(patternName) is not BelvivikPattern pattern)
+        {
+            return 2;
+        }
+
+        var application = StartApp();
+        var hub = application.Services.GetRequiredService<IRemoteHubService>();
+        hub.DeviceInformationReceived += (_, information) => Console.WriteLine(
+            $"Partner device: {information.DeviceInfo.DeviceName}, {information.DeviceInfo.VibratorMotorCount} vibrator(s), amplitude control: {information.CanRegulateAmplitude}");
+
+        if (!await hub.StartConnectionAs<IRemoteController>(new RemoteServiceAuthData { SessionPin = pin }))
+        {
+            Console.Error.WriteLine($"No remote session has the pin {pin}.");
+            await hub.StopConnection();
+            return 2;
+        }
+
+        Console.WriteLine($"Joined session {pin}; playing {pattern.Name} for {seconds} s");
+        await hub.SendCommand(new VibratorCommand(pattern.Patterns.ToList()));
+        await hub.SendCommand(new VibratorCommand(true));
+        await Task.Delay(TimeSpan.FromSeconds(seconds));
+        await hub.SendCommand(new VibratorCommand(false));
+        await hub.StopConnection();
+        Console.WriteLine("Session stopped");
         return 0;
     }
 

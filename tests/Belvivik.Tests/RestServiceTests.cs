@@ -16,13 +16,15 @@ public class RestServiceTests
     }
 
     /// <summary>
-    /// Starts the stand-in vendor server on a free loopback port and points the libraries at it.
+    /// Starts the stand-in vendor server on a loopback port (a free one by default) and points the
+    /// libraries' REST client and remote hub at it.
     /// </summary>
-    public static async Task<WebApplication> StartServer()
+    public static async Task<WebApplication> StartServer(int port = 0)
     {
-        var server = StandInServer.Create(["--urls", "http://127.0.0.1:0"]);
+        var server = StandInServer.Create(["--urls", $"http://127.0.0.1:{port}"]);
         await server.StartAsync();
         Environment.SetEnvironmentVariable("BELVIVIK_REST_ENDPOINT", server.Urls.First() + "/client");
+        Environment.SetEnvironmentVariable("BELVIVIK_REMOTE_HUB_URL", server.Urls.First() + "/remotehub");
         return server;
     }
 

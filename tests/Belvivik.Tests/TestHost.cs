@@ -1,4 +1,5 @@
 using Belvivik.Ble.Extensions;
+using Belvivik.Remote.Extensions;
 using Belvivik.Storage;
 using Belvivik.Utility.Extensions;
 using Belvivik.Vibration.Extensions;
@@ -29,6 +30,7 @@ public sealed class TestHost : MauiApplication
             Directory.CreateTempSubdirectory("belvivik-test-").FullName);
         // Nothing reaches the vendor: a test that needs the stand-in server starts it afterwards.
         Environment.SetEnvironmentVariable("BELVIVIK_REST_ENDPOINT", "http://127.0.0.1:9/client");
+        Environment.SetEnvironmentVariable("BELVIVIK_REMOTE_HUB_URL", "http://127.0.0.1:9/remotehub");
         Microsoft.Maui.Networking.Connectivity.NetworkAccess = Microsoft.Maui.Networking.NetworkAccess.Internet;
         Vibrator.ClearCalls();
         Plugin.BLE.StandInRadio.Reset();
@@ -54,7 +56,8 @@ public sealed class TestHost : MauiApplication
         builder.UseMauiApp<TestApp>()
             .ConfigureUtility()
             .ConfigureVibration()
-            .ConfigureBluetooth();
+            .ConfigureBluetooth()
+            .ConfigureRemote();
         builder.Services.AddSingleton<IAppStorage>(AppStorage);
         _register?.Invoke(builder.Services);
         return builder.Build();

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
+using Belvivik.Remote.Abstractions;
 using Belvivik.Remote.Analytics;
 using Belvivik.Remote.Storage;
 using Belvivik.Storage;
