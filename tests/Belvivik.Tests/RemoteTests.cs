@@ -218,8 +218,7 @@ public class RemoteTests
 
         await pair.Controller.StopConnection();
 
-        await TestHost.WaitUntil(() => Logged(pair.Log, "device UserDisconneted"));
-        Assert.Contains("controller UserDisconneted", pair.Log);
+        await TestHost.WaitUntil(() => Logged(pair.Log, "device UserDisconneted") && Logged(pair.Log, "controller UserDisconneted"));
         Assert.Contains("device stopped", pair.Log);
         Assert.False(pair.Controller.IsConnected);
         Assert.False(pair.Device.IsConnected);

@@ -307,11 +307,12 @@ public class UtilityTests
         Assert.Equal(RotatorDirection.Clockwise, rotation.Pattern[1]);
         Assert.Throws<ArgumentNullException>(() => ((List<int>)null!).Clone());
 
+        const string Marker = "forgotten";
         var unobserved = 0;
-        EventHandler<UnobservedTaskExceptionEventArgs> handler = (_, _) => unobserved++;
+        EventHandler<UnobservedTaskExceptionEventArgs> handler = (_, e) => unobserved += e.Exception.InnerExceptions.Count(x => x.Message == Marker);
         TaskScheduler.UnobservedTaskException += handler;
-        Task.FromException(new InvalidOperationException()).Forget();
-        Task.Run(async () => { await Task.Delay(20); throw new InvalidOperationException(); }).Forget();
+        Task.FromException(new InvalidOperationException(Marker)).Forget();
+        Task.Run(async () => { await Task.Delay(20); throw new InvalidOperationException(Marker); }).Forget();
         await Task.Delay(100);
         GC.Collect();
         GC.WaitForPendingFinalizers();
