@@ -169,6 +169,28 @@ public class BleTests
     }
 
     [Fact]
+    public async Task B4_PatternOnTheToy_ARestartSendsTheSpeedsAgain()
+    {
+        var session = await Start();
+        var twister = StandInRadio.Advertise("Twister");
+        await Connect(session, twister);
+        var device = session.Vibrator.Device!;
+        device.SetPattern(new List<IPatternBase>
+        {
+            new VibrationPattern { Pattern = [true], Intervals = [300], Amplitude = [255] },
+            new RotationPattern { Pattern = [RotatorDirection.Clockwise], Intervals = [300], Amplitude = [255] }
+        });
+
+        device.Start();
+        device.Stop();
+        device.Start();
+        device.Stop();
+
+        // The toy stops on each Stop, so each Start must send both speeds again.
+        Assert.Equal(new[] { "vibrate", "rotate", "stop", "vibrate", "rotate", "stop" }, twister.Commands.Select(c => c.Kind));
+    }
+
+    [Fact]
     public async Task B4_WriteQueue_LatestWriteWinsAndFailuresAreRetried()
     {
         var queue = new CommunicationWriteQueue();

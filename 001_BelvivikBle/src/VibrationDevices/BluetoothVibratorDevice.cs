@@ -22,8 +22,8 @@ public class BluetoothVibratorDevice : DeviceBase
     private double[] VibratorSpeedCache { get; set; } = [];
 
     /// <summary>
-    /// Last rotation speeds sent; a rotation command goes out only when the new array differs
-    /// element by element.
+    /// Last rotation speeds sent; emptied on start and resume like the vibration cache, and a
+    /// rotation command goes out only when the new array differs element by element.
     /// </summary>
     private (double Speed, bool Direction)[] RotatorSpeedCache { get; set; } = [];
 
@@ -48,9 +48,10 @@ public class BluetoothVibratorDevice : DeviceBase
 
     public override void Start()
     {
-        // Clearing the cache before the first send forces a fresh command even if speeds match the
+        // Clearing the caches before the first send forces fresh commands even if speeds match the
         // previous session.
         VibratorSpeedCache = [];
+        RotatorSpeedCache = [];
         base.Start();
         // Sends the initial state right away instead of waiting for the first tick that reports
         // changes.
@@ -62,6 +63,7 @@ public class BluetoothVibratorDevice : DeviceBase
     {
         base.Resume();
         VibratorSpeedCache = [];
+        RotatorSpeedCache = [];
         _engineSynchronizer.Resume();
     }
 
