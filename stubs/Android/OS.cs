@@ -107,9 +107,7 @@ namespace Android.OS
     {
         public const int UsageClassFeedback = 2;
 
-        public int Usage { get; private init; }
-
-        public static VibrationAttributes CreateForUsage(int usage) => new() { Usage = usage };
+        public static VibrationAttributes CreateForUsage(int usage) => new();
     }
 }
 
@@ -117,9 +115,6 @@ namespace Android.Media
 {
     public class AudioAttributes : Java.Lang.Object
     {
-        public int ContentType { get; init; }
-
-        public int Usage { get; init; }
     }
 }
 
@@ -138,22 +133,11 @@ namespace AndroidX.Media
 
         public class Builder : Java.Lang.Object
         {
-            private int _contentType;
-            private int _usage;
+            public Builder SetContentType(int contentType) => this;
 
-            public Builder SetContentType(int contentType)
-            {
-                _contentType = contentType;
-                return this;
-            }
+            public Builder SetUsage(int usage) => this;
 
-            public Builder SetUsage(int usage)
-            {
-                _usage = usage;
-                return this;
-            }
-
-            public AudioAttributesCompat Build() => new(new AudioAttributes { ContentType = _contentType, Usage = _usage });
+            public AudioAttributesCompat Build() => new(new AudioAttributes());
         }
     }
 }

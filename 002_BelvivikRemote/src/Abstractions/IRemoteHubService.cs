@@ -25,8 +25,6 @@ namespace Belvivik.Remote.Abstractions {
 
         bool IsConnected { get; }
 
-        bool IsReconnecting { get; }
-
         RemoteServiceAuthData AuthData { get; }
 
         Task<bool> StartConnectionAs<T>(RemoteServiceAuthData? authData) where T : IRemoteHubService;
