@@ -273,6 +273,7 @@ public class BelvivikBluetoothService : IBluetoothService
 
             if (_storage.AutomaticallyReconnectBleDevice && await StartReconnecting() != ConnectionResult.Success)
             {
+                _analytics.LogDisconnectedFromBluetoothDevice(device.Name, DisconnectReason.ReconnectionFailed);
                 DeviceDisconnected?.Invoke(this, DisconnectReason.ReconnectionFailed);
             }
         }

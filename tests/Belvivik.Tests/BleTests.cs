@@ -9,6 +9,7 @@ using Belvivik.Ble.VibrationDevices;
 using Belvivik.Storage;
 using Belvivik.Utility.Services;
 using Belvivik.Vibration;
+using Belvivik.Vibration.Core;
 using Belvivik.Vibration.Devices;
 using Belvivik.Vibration.Patterns;
 using Microsoft.Maui.Storage;
@@ -191,6 +192,19 @@ public class BleTests
     }
 
     [Fact]
+    public async Task V5_PatternIOMode_TheToysRotatorReadsIntervalsAsItsVibrationMotor()
+    {
+        var session = await Start();
+        await Connect(session, StandInRadio.Advertise("Twister"));
+        var device = session.Vibrator.Device!;
+
+        device.SetPattern(new List<IPatternBase> { new VibrationPattern { Pattern = [true, false], Intervals = [300, 900], Amplitude = [255], IntervalReadMode = IntervalReadMode.PatternIOMode } });
+
+        // The first step is on, so both motors wait interval 0 after it.
+        Assert.Equal(new[] { 0, 0 }, device.Motors.Select(motor => motor.IntervalIndex));
+    }
+
+    [Fact]
     public async Task B4_WriteQueue_LatestWriteWinsAndFailuresAreRetried()
     {
         var queue = new CommunicationWriteQueue();
@@ -248,6 +262,7 @@ public class BleTests
         StandInRadio.Remove(duo);
         StandInRadio.DropLink(duo);
         await TestHost.WaitUntil(() => Saw(session, "ReconnectionFailed"));
+        Assert.Equal("ReconnectionFailed", TestHost.Analytics.Events.Last().Parameters.Get("reason"));
         Assert.IsType<MobileDevice>(session.Vibrator.Device);
         Assert.False(session.Bluetooth.IsDeviceConnected);
     }

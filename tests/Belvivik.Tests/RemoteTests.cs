@@ -53,6 +53,18 @@ public class RemoteTests
         return new Pair(host, server, device, controller, log);
     }
 
+    /// <summary>
+    /// A controller that joins the device's session and vanishes without stopping it, so the
+    /// device's partner pings go unanswered.
+    /// </summary>
+    private static async Task JoinAndVanish(IRemoteHubService device)
+    {
+        await using var vanishing = new HubConnectionBuilder().WithUrl(Environment.GetEnvironmentVariable("BELVIVIK_REMOTE_HUB_URL")!).Build();
+        await vanishing.StartAsync();
+        Assert.True(await vanishing.InvokeAsync<bool>("ConnectToDevice", JsonConvert.SerializeObject(device.AuthData)));
+        await vanishing.StopAsync();
+    }
+
     private static bool Logged(List<string> log, string entry)
     {
         lock (log) return log.Contains(entry);
@@ -199,16 +211,32 @@ public class RemoteTests
         Assert.Same(ping, await Task.WhenAny(ping, Task.Delay(5000)));
         Assert.True(pair.Controller.IsConnected);
 
-        // A controller that vanishes without stopping the session leaves the device's pings
-        // unanswered; after the 10 s ping timeout the device stops the session.
-        await using var vanishing = new HubConnectionBuilder().WithUrl(Environment.GetEnvironmentVariable("BELVIVIK_REMOTE_HUB_URL")!).Build();
-        await vanishing.StartAsync();
-        Assert.True(await vanishing.InvokeAsync<bool>("ConnectToDevice", JsonConvert.SerializeObject(pair.Device.AuthData)));
-        await vanishing.StopAsync();
+        // After the 10 s ping timeout the device stops the session.
+        await JoinAndVanish(pair.Device);
         await ((RemoteHubService)pair.Device).PingPartner();
 
         await TestHost.WaitUntil(() => Logged(pair.Log, "device UserDisconneted"));
         Assert.False(pair.Device.IsConnected);
+    }
+
+    [Fact]
+    public async Task R5_APingLeftUnansweredByAnEndedSessionDoesNotEndTheNext()
+    {
+        var (_, server, device, _) = await StartDevice();
+        await using var running = server;
+        await JoinAndVanish(device);
+        var leftOver = ((RemoteHubService)device).PingPartner();
+
+        await device.StopConnection();
+        Assert.True(await device.StartConnectionAs<IRemoteDevice>(null));
+        var pin = device.AuthData.SessionPin;
+        await leftOver;
+        // Time for a stop that the timed-out ping would start to end the session.
+        await Task.Delay(1000);
+
+        Assert.True(device.IsConnected);
+        Assert.Equal(pin, device.AuthData.SessionPin);
+        await device.StopConnection();
     }
 
     [Fact]

@@ -160,12 +160,16 @@ namespace Belvivik.Remote.Abstractions {
         }
 
         private void OnPartnerPingTimeout(PingRequest pingRequest) {
-            StopRemoteSesssion().Forget();
+            // A request left over from an ended session does not stop the next one.
+            if (pingRequest == PingRequest) {
+                StopRemoteSesssion().Forget();
+            }
         }
 
         private void StopPing() {
             _pingCancellation?.Cancel();
             _pingCancellation = null;
+            PingRequest = null;
         }
 
         private static async Task RepeatUntilCancelled(int intervalMs, Func<Task> ping, CancellationToken cancellationToken) {

@@ -85,8 +85,8 @@ public class BleRotationMotor : MotorBase
     }
 
     /// <summary>
-    /// In pattern-value mode, Stop steps use interval 0 and every turning direction uses interval
-    /// 1.
+    /// In pattern-value mode, as on the vibration motor, turning steps use interval 0 and None
+    /// steps interval 1.
     /// </summary>
     public override int IntervalIndex
     {
@@ -94,7 +94,7 @@ public class BleRotationMotor : MotorBase
         {
             if (IntervalReadMode == IntervalReadMode.PatternIOMode)
             {
-                return Pattern.Pattern[PatternIndex] == RotatorDirection.None ? 0 : 1;
+                return Pattern.Pattern[PatternIndex] == RotatorDirection.None ? 1 : 0;
             }
 
             return base.IntervalIndex;
