@@ -29,6 +29,11 @@ namespace Belvivik.Remote {
 
         private readonly ICrashlytics _crashlytics;
 
+        /// <summary>
+        /// Marks the connection handlers of the latest StartConnectionAs call.
+        /// </summary>
+        private object? _latestStart;
+
         #endregion
 
         #region Properties
@@ -53,11 +58,12 @@ namespace Belvivik.Remote {
 
             if (HubInstance == null) return false;
 
-            // Each call adds another set of handlers to the same HubInstance, so repeated starts
-            // on one instance run these handlers more than once.
-            HubInstance.Reconnected += (_) => HandleOnReconnected<T>(HubInstance.ConnectionId!);
-            HubInstance.Reconnecting += (exception) => HandleOnReconnecting<T>(exception);
-            HubInstance.Closed += (exception) => HandleConnectionClosed<T>(exception);
+            // Each call adds another set of handlers to the same HubInstance; only the latest
+            // start's set runs, so repeated starts on one instance run them once.
+            object start = _latestStart = new object();
+            HubInstance.Reconnected += (_) => start == _latestStart ? HandleOnReconnected<T>(HubInstance.ConnectionId!) : Task.CompletedTask;
+            HubInstance.Reconnecting += (exception) => start == _latestStart ? HandleOnReconnecting<T>(exception) : Task.CompletedTask;
+            HubInstance.Closed += (exception) => start == _latestStart ? HandleConnectionClosed<T>(exception) : Task.CompletedTask;
 
             await HubInstance.StartAsync();
             // The token source is created only after StartAsync succeeds, so StopConnection skips
@@ -134,6 +140,8 @@ namespace Belvivik.Remote {
 
             if (success) {
                 await StopRemoteSesssion();
+            } else if (HubInstance != null) {
+                await HubInstance.StopAsync();
             }
         }
 

@@ -105,9 +105,12 @@ public class RemoteTests
     {
         await using var pair = await StartPair();
         var vibrator = pair.Host.Get<IVibratorService>();
-        pair.Device.CommandReceived += (_, e) => vibrator.RegulateVibratorByRemoteCommand(e.Command);
+        var received = new List<VibratorCommand>();
+        pair.Device.CommandReceived += (_, e) => { lock (received) received.Add(e.Command); vibrator.RegulateVibratorByRemoteCommand(e.Command); };
         var stroke = new BelvivikPatternSeedData().First(pattern => pattern.Name == "belvivik_pattern_name_stroke");
 
+        // A value of a type that no command holds is not made on the device.
+        await pair.Controller.SendCommand(new VibratorCommand(ChangedElementType.Grid, 0, new Dictionary<string, string> { ["key"] = "value" }));
         await pair.Controller.SendCommand(new VibratorCommand(stroke.Patterns.ToList()));
         await pair.Controller.SendCommand(new VibratorCommand(true));
         await TestHost.WaitUntil(() => TestHost.Vibrator.Calls.Count(call => call.Kind == "vibrate") >= 2);
@@ -115,6 +118,7 @@ public class RemoteTests
         await TestHost.WaitUntil(() => !vibrator.Device!.IsVibratorRunning);
 
         Assert.Equal(500, TestHost.Vibrator.Calls.First().Milliseconds);
+        lock (received) Assert.DoesNotContain(received, command => command.Value is Dictionary<string, string>);
         var stranger = new RemoteHubService(pair.Host.Get<ICrashlytics>());
         Assert.False(await stranger.StartConnectionAs<IRemoteController>(new RemoteServiceAuthData { SessionPin = pair.Device.AuthData.SessionPin == 100_000 ? 100_001 : 100_000 }));
         await pair.Controller.StopConnection();
@@ -183,6 +187,8 @@ public class RemoteTests
         var value = Assert.IsType<MotorCommand>(motorCommand.Value);
         Assert.Equal((true, 3), ((bool)value.Value, value.ValueIndex));
         Assert.True(new VibratorCommand(ChangedElementType.Slider | ChangedElementType.Amplitude, 0, 1).HasFlag(ChangedElementType.Slider));
+        Assert.True(new VibratorCommand(true) == new VibratorCommand(true));
+        Assert.True(new MotorCommand(700, 1) == new MotorCommand(700, 1));
     }
 
     [Fact]

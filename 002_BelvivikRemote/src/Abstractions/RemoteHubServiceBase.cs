@@ -24,9 +24,10 @@ namespace Belvivik.Remote.Abstractions {
         private static readonly TimeSpan[] ReconnectDelays = [TimeSpan.Zero, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(5)];
 
         /// <summary>
-        /// Commands carry patterns as interfaces, so their concrete types travel with them.
+        /// Commands carry patterns as interfaces, so their concrete types travel with them; a
+        /// received type name binds only to a command value type.
         /// </summary>
-        private static readonly JsonSerializerSettings CommandSerializerSettings = new() { TypeNameHandling = TypeNameHandling.Auto };
+        private static readonly JsonSerializerSettings CommandSerializerSettings = new() { TypeNameHandling = TypeNameHandling.Auto, SerializationBinder = new CommandSerializationBinder() };
 
         #endregion
 

@@ -34,7 +34,7 @@ public readonly struct MotorCommand : IEquatable<MotorCommand>
 	
 	/// <inheritdoc cref="IEquatable{T}.Equals(T)"/>
 	public bool Equals(MotorCommand other) 
-		=> Value == other.Value && ValueIndex == other.ValueIndex;
+		=> Equals(Value, other.Value) && ValueIndex == other.ValueIndex;
 	
 	/// <inheritdoc cref="object.Equals(object)"/>
 	public override bool Equals(object? obj)

@@ -92,7 +92,7 @@ public readonly struct VibratorCommand : IEquatable<VibratorCommand>
 	/// <inheritdoc cref="IEquatable{T}.Equals(T)"/>
 	public bool Equals(VibratorCommand other)
 		=> ChangedElement == other.ChangedElement
-		   && Value == other.Value
+		   && Equals(Value, other.Value)
 		   && MotorIndex == other.MotorIndex;
 
 	/// <inheritdoc cref="object.Equals(object)"/>
