@@ -59,6 +59,7 @@ public class BluetoothDeviceManager : DeviceSubtypeManager, IDisposable
     {
         if (IsScanning() == false)
         {
+            scanCancelationToken?.Dispose();
             scanCancelationToken = new CancellationTokenSource(TimeSpan.FromSeconds(30));
             // DeviceDiscovered is attached only while scanning and is detached on stop and on
             // timeout, so each new scan has one handler.
@@ -93,13 +94,14 @@ public class BluetoothDeviceManager : DeviceSubtypeManager, IDisposable
         // The protocol factory is chosen by the advertised name alone.
         var deviceFactory = DeviceConfigurationManager.Manager.Find(new BluetoothLEProtocolConfiguration(device.Name));
         IButtplugDeviceImpl? deviceImpl = null;
+        IButtplugDevice? createdDevice = null;
 
         try
         {
             deviceImpl = await BluetoothDevice.Create(LogManager,
                 (deviceFactory.Config as BluetoothLEProtocolConfiguration)!,
                 device);
-            ConnectedDevice = await deviceFactory.CreateDevice(LogManager, deviceImpl);
+            ConnectedDevice = createdDevice = await deviceFactory.CreateDevice(LogManager, deviceImpl);
             InvokeDeviceAdded(new DeviceAddedEventArgs(ConnectedDevice));
             return true;
         }
@@ -107,10 +109,10 @@ public class BluetoothDeviceManager : DeviceSubtypeManager, IDisposable
         {
             BpLogger.Error($"Cannot connect to device {device.Name} {device.Id}: {ex.Message}");
             // Cleanup disconnects only one layer, the most complete one that exists: the wrapper,
-            // then the device impl, then the raw adapter device.
-            if (ConnectedDevice != null)
+            // then the device impl, then the raw adapter device. A device connected before stays.
+            if (createdDevice != null)
             {
-                ConnectedDevice.Disconnect();
+                createdDevice.Disconnect();
             }
             else
             {
@@ -148,6 +150,7 @@ public class BluetoothDeviceManager : DeviceSubtypeManager, IDisposable
             {
                 this.DisconnectFromDevice();
                 // Detaching stops the adapter from calling into a disposed manager.
+                _adapter.DeviceDiscovered -= DeviceDiscovered;
                 _adapter.ScanTimeoutElapsed -= ScanTimeoutElapsed;
                 _adapter.DeviceConnectionLost -= DeviceConnectionLost;
             }

@@ -186,9 +186,15 @@ public class BleTests
         device.Stop();
         device.Start();
         device.Stop();
+        device.Start();
+        device.SuppressDevice(true);
+        device.SuppressDevice(false);
+        await TestHost.WaitUntil(() => twister.Commands.Count >= 11);
+        device.Stop();
 
-        // The toy stops on each Stop, so each Start must send both speeds again.
-        Assert.Equal(new[] { "vibrate", "rotate", "stop", "vibrate", "rotate", "stop" }, twister.Commands.Select(c => c.Kind));
+        // The toy stops on each Stop and on suppression, so each Start, and the first step after
+        // the suppression ends, must send both speeds again.
+        Assert.Equal(new[] { "vibrate", "rotate", "stop", "vibrate", "rotate", "stop", "vibrate", "rotate", "stop", "vibrate", "rotate", "stop" }, twister.Commands.Select(c => c.Kind));
     }
 
     [Fact]

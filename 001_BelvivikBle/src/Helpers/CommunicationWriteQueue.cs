@@ -18,20 +18,25 @@ public class CommunicationWriteQueue
 
     private int _retryCount;
 
+    private bool _isWriteLoopRunning;
 
     public void RunWriteCommand(Func<Task> command)
     {
         lock (_commandLock)
         {
             _nextWriteCommand = command;
+
+            // The loop is started only when none runs; otherwise the running loop picks up the
+            // pending command.
+            if (_isWriteLoopRunning)
+            {
+                return;
+            }
+
+            _isWriteLoopRunning = true;
         }
 
-        // The loop is started only when nothing is running; otherwise the running loop picks up
-        // the pending command.
-        if (_currentlyRunningWriteCommand is null)
-        {
-            RunWriteCommandLoop().Forget();
-        }
+        RunWriteCommandLoop().Forget();
     }
 
     private async Task RunWriteCommandLoop()
@@ -46,9 +51,11 @@ public class CommunicationWriteQueue
                     _nextWriteCommand = null;
                     _retryCount = 0;
                 }
-                else if (_retryCount > MaxRetryCount)
+                else if (_retryCount > MaxRetryCount || _currentlyRunningWriteCommand is null)
                 {
+                    // Written or given up, with nothing pending: the next command starts a new loop.
                     _currentlyRunningWriteCommand = null;
+                    _isWriteLoopRunning = false;
                     break;
                 }
             }
@@ -68,6 +75,6 @@ public class CommunicationWriteQueue
                 _retryCount++;
             }
         }
-        while (_currentlyRunningWriteCommand is not null || _nextWriteCommand is not null);
+        while (true);
     }
 }

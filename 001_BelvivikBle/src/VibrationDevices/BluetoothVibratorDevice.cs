@@ -16,13 +16,13 @@ public class BluetoothVibratorDevice : DeviceBase
     private readonly EngineSynchronizer _engineSynchronizer;
 
     /// <summary>
-    /// Last vibration speeds sent; emptied on start and resume so the next computed speeds always
-    /// differ and are sent again.
+    /// Last vibration speeds sent; emptied on start, resume and suppression so the next computed
+    /// speeds always differ and are sent again.
     /// </summary>
     private double[] VibratorSpeedCache { get; set; } = [];
 
     /// <summary>
-    /// Last rotation speeds sent; emptied on start and resume like the vibration cache, and a
+    /// Last rotation speeds sent; emptied like the vibration cache, and a
     /// rotation command goes out only when the new array differs element by element.
     /// </summary>
     private (double Speed, bool Direction)[] RotatorSpeedCache { get; set; } = [];
@@ -89,7 +89,9 @@ public class BluetoothVibratorDevice : DeviceBase
         if (suppress)
         {
             // Suppression only zeroes speeds in later commands; the stop here halts the device at
-            // once.
+            // once, and the emptied caches send the speeds again once it is unsuppressed.
+            VibratorSpeedCache = [];
+            RotatorSpeedCache = [];
             _bluetoothCommunication.StopCommand();
         }
 
