@@ -158,6 +158,18 @@ public class UtilityTests
         await TestHost.WaitUntil(() => ran.Count == 1);
         await Task.Delay(200);
         Assert.Equal(new[] { "kept" }, ran);
+
+        // A second resume while a queued action is still awaited does not run it again.
+        var gate = new TaskCompletionSource();
+        activity.OnPause();
+        await que.InvokeActionAsync("gated", true, async () => { ran.Add("gated"); await gate.Task; });
+        activity.OnResume();
+        await TestHost.WaitUntil(() => ran.Count == 2);
+        activity.OnPause();
+        activity.OnResume();
+        gate.SetResult();
+        await Task.Delay(200);
+        Assert.Equal(new[] { "kept", "gated" }, ran);
     }
 
     [Fact]

@@ -18,7 +18,11 @@ namespace Belvivik.Utility.Implementations;
 /// </summary>
 public class RestService : IRestApiService
 {
-    private readonly HttpClient _client;
+    /// <summary>
+    /// One client for every instance: the service is transient, and each client holds its own
+    /// connection pool.
+    /// </summary>
+    private static readonly HttpClient _client = new HttpClient();
     private readonly ICrashlytics _crashlytics;
 
     private static string RestEndpoint => Environment.GetEnvironmentVariable("BELVIVIK_REST_ENDPOINT") ?? "https://api.vendor.example/client";
@@ -27,7 +31,6 @@ public class RestService : IRestApiService
 
     public RestService(ICrashlytics crashlytics)
     {
-        _client = new HttpClient();
         _crashlytics = crashlytics;
     }
 

@@ -91,10 +91,16 @@ public class DelayedInvokingService : IDelayedInvokingService
             }
 
             await Task.Delay(delay_ms);
-            await _delayedAsyncFuncMethodQue.GetValueOrDefault(actionName, action)();
-            // Removal waits for the awaited action, so the key stays pending while the action
-            // runs.
-            _delayedAsyncFuncMethodQue.Remove(actionName);
+            try
+            {
+                await _delayedAsyncFuncMethodQue.GetValueOrDefault(actionName, action)();
+            }
+            finally
+            {
+                // Removal waits for the awaited action, so the key stays pending while the action
+                // runs, and it is removed when the action throws too.
+                _delayedAsyncFuncMethodQue.Remove(actionName);
+            }
         }
         else if (overrideAction)
         {

@@ -176,13 +176,30 @@ namespace Belvivik.Utility.Platforms.Android.Services
 				if (IsApplicationActive == false)
 					break;
 
+				// Taken out of the queue under its lock before it runs, so that a clear, a new
+				// action or a second resume while it is awaited neither runs it twice nor throws.
+				KeyValuePair<string, Func<Task>> queuedAction;
+				lock (invokeAsyncActionsLock)
+				{
+					if (i >= AsyncActionQue.Count)
+						break;
+
+					queuedAction = AsyncActionQue.ElementAt(i);
+					AsyncActionQue.Remove(queuedAction.Key);
+				}
+
 				try
 				{
-					await InvokeOnMainThreadAsync(AsyncActionQue.ElementAt(i).Value);
+					await InvokeOnMainThreadAsync(queuedAction.Value);
 				}
 				catch (ArgumentOutOfRangeException argOutOfRangeEx)
 				{
 					_crashlytics.ReportNonFatalException(argOutOfRangeEx);
+					// Queued again for the next resume, unless a newer action took its name.
+					lock (invokeAsyncActionsLock)
+					{
+						AsyncActionQue.TryAdd(queuedAction.Key, queuedAction.Value);
+					}
 					continue;
 				}
 				catch (Exception exception)
@@ -190,7 +207,6 @@ namespace Belvivik.Utility.Platforms.Android.Services
 					_crashlytics.ReportNonFatalException(exception);
 				}
 
-				AsyncActionQue.Remove(AsyncActionQue.ElementAt(i).Key);
 				i--;
 			}
 		}
