@@ -105,7 +105,7 @@ namespace Android.OS
 
     public class VibrationAttributes : Java.Lang.Object
     {
-        public const int UsageClassFeedback = 2;
+        public const int UsageAlarm = 17;
 
         public static VibrationAttributes CreateForUsage(int usage) => new();
     }

@@ -202,6 +202,17 @@ public class VibrationTests
         Assert.Equal(slowPaused, slow.Ticks);
         Assert.InRange(fast.Ticks, 2 * slowPaused, 2 * slowPaused + 6);
         Assert.True(changed >= fast.Ticks);
+
+        // A pause and resume within one clock step leave one loop: at most a tick per 100 ms.
+        var clock = new Clock { Interval = 100 };
+        var clockTicks = 0;
+        clock.Timer_Tick += (_, _) => clockTicks++;
+        clock.Start(true);
+        clock.Pause();
+        clock.Resume();
+        await Task.Delay(1000);
+        clock.Stop();
+        Assert.InRange(clockTicks, 1, 11);
     }
 
     [Fact]
@@ -290,6 +301,10 @@ public class VibrationTests
         Assert.Equal(DevicePatternCompatibility.Compatible, fromInfo.CheckDevicePatternCompatibility(toy));
         Assert.Equal(DevicePatternCompatibility.Partial, fromInfo.CheckDevicePatternCompatibility(new DeviceInfo("Phone", 1)));
         Assert.Equal(DevicePatternCompatibility.None, fromInfo.CheckDevicePatternCompatibility(new DeviceInfo("Stroker", 0, 0, 1)));
+
+        // Equal patterns built apart hash alike, so a set keeps one of each.
+        Assert.Equal(new BelvivikPatternSeedData().Count(), new HashSet<BelvivikPattern>(new BelvivikPatternSeedData().Concat(new BelvivikPatternSeedData())).Count);
+        Assert.Equal(2, new HashSet<IEnginePattern> { new RotationPattern(2), new RotationPattern(2), new LinearPattern(2), new LinearPattern(2) }.Count);
     }
 
     [Fact]

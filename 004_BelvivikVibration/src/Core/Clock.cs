@@ -18,6 +18,10 @@ namespace Belvivik.Vibration.Core
         /// </summary>
         private volatile int _interval = 500;
         private int milliseconds_past;
+        /// <summary>
+        /// Counts the loop threads started; only the latest one runs on.
+        /// </summary>
+        private volatile int _loopGeneration;
 
         public Clock()
         {
@@ -131,12 +135,13 @@ namespace Belvivik.Vibration.Core
         {
             IsTimerRunning = true;
             IsPaused = false;
+            int generation = ++_loopGeneration;
 
             // A fresh background thread is made on every start or resume, and it ends when the
-            // running or paused flags stop it.
+            // running or paused flags stop it, or when a newer one has started.
             new Thread(() =>
             {
-                while (IsTimerRunning && !IsPaused)
+                while (IsTimerRunning && !IsPaused && generation == _loopGeneration)
                 {
                     Thread.Sleep(timer_frequency_ms);
                     milliseconds_past += timer_frequency_ms;

@@ -43,7 +43,7 @@ public class BelvivikPattern : ObservableObject, IEquatable<BelvivikPattern>
     }
     public override int GetHashCode()
     {
-        return HashCode.Combine(Name, IsEditable, Patterns, DeviceInfo);
+        return HashCode.Combine(Name, IsEditable, Patterns.Aggregate(0, HashCode.Combine), DeviceInfo);
     }
 
     public override bool Equals(object? obj)

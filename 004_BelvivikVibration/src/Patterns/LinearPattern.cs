@@ -32,9 +32,8 @@ public class LinearPattern : PatternBase<LinearPattern>, IAmplitudePattern
 
     public override int GetHashCode()
     {
-        // Combines the list reference, not its contents, so equal patterns can still hash
-        // differently.
-        return HashCode.Combine(Amplitude, base.GetHashCode());
+        // Combines the list's contents, as Equals compares them.
+        return HashCode.Combine(Amplitude.Aggregate(0, HashCode.Combine), base.GetHashCode());
     }
 
     public override bool Equals(LinearPattern? other)

@@ -33,9 +33,8 @@ public class RotationPattern : PatternBase<RotationPattern>, IAmplitudePattern
 
     public override int GetHashCode()
     {
-        // The lists are hashed by reference while Equals compares contents, so equal patterns may
-        // hash differently.
-        return HashCode.Combine(Amplitude, Pattern, base.GetHashCode());
+        // The lists are hashed by their contents, as Equals compares them.
+        return HashCode.Combine(Amplitude.Aggregate(0, HashCode.Combine), Pattern.Aggregate(0, HashCode.Combine), base.GetHashCode());
     }
 
     public override bool Equals(RotationPattern? other)

@@ -32,7 +32,8 @@ public class VibrationPattern : PatternBase<VibrationPattern>, IAmplitudePattern
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Amplitude, Pattern, base.GetHashCode());
+        // The pattern is left out, as Equals takes all-off patterns of any length as equal.
+        return HashCode.Combine(Amplitude.Aggregate(0, HashCode.Combine), base.GetHashCode());
     }
 
     public override bool Equals(VibrationPattern? other)

@@ -73,7 +73,7 @@ public abstract class PatternBase<T> : IPatternBase, IEnginePattern, IEquatable<
     }
     public override int GetHashCode()
     {
-        return HashCode.Combine(Intervals, VirtualOrderIndex, PhysicalOrderIndex);
+        return HashCode.Combine(Intervals.Aggregate(0, HashCode.Combine), VirtualOrderIndex, PhysicalOrderIndex);
     }
     public virtual bool Equals(T? other)
     {

@@ -51,7 +51,7 @@ namespace Belvivik.Vibration.Platforms.Android
             // versions have no effect API.
             if (OperatingSystem.IsAndroidVersionAtLeast((int)BuildVersionCodes.Tiramisu))
             {
-                PlatformVibratorInstance?.Vibrate(VibrationEffect.CreateOneShot(milliseconds, VibrationEffect.DefaultAmplitude), VibrationAttributes.CreateForUsage(VibrationAttributes.UsageClassFeedback));
+                PlatformVibratorInstance?.Vibrate(VibrationEffect.CreateOneShot(milliseconds, VibrationEffect.DefaultAmplitude), VibrationAttributes.CreateForUsage(VibrationAttributes.UsageAlarm));
             }
             else if (OperatingSystem.IsAndroidVersionAtLeast((int)BuildVersionCodes.O))
             {
@@ -70,7 +70,7 @@ namespace Belvivik.Vibration.Platforms.Android
             {
                 // Values below 1 are raised to 1, so a zero-amplitude step still gives a faint
                 // pulse. Before O the amplitude is ignored.
-                PlatformVibratorInstance?.Vibrate(VibrationEffect.CreateOneShot(milliseconds, amplitude < 1 ? 1 : amplitude), VibrationAttributes.CreateForUsage(VibrationAttributes.UsageClassFeedback));
+                PlatformVibratorInstance?.Vibrate(VibrationEffect.CreateOneShot(milliseconds, amplitude < 1 ? 1 : amplitude), VibrationAttributes.CreateForUsage(VibrationAttributes.UsageAlarm));
             }
             else if (OperatingSystem.IsAndroidVersionAtLeast((int)BuildVersionCodes.O))
             {
