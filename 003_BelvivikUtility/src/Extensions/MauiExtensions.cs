@@ -21,6 +21,6 @@ public static class MauiExtensions
             return null;
         }
 
-        return element.Parent is Page page ? page : element.Parent.FindParentPage(); ;
+        return element.Parent is Page page ? page : element.Parent.FindParentPage();
     }
 }

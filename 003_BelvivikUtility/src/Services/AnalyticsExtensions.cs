@@ -15,7 +15,7 @@ public static class AnalyticsExtensions
     public static T GetAnalytics<T>(this IEnumerable<IAnalytics> analyticsLoggers) where T : class, IAnalytics
     {
         return analyticsLoggers.First(static x => x is T) is not T logger
-            ? throw new System.InvalidOperationException($"{typeof(T).Name} could not be resolved. Make sure the analytics logger is registered.")
+            ? throw new InvalidOperationException($"{typeof(T).Name} could not be resolved. Make sure the analytics logger is registered.")
             : logger;
     }
 

@@ -30,7 +30,7 @@ public class AnalyticsService : IAnalyticsService
         }
     }
 
-    public void LogEvent(string event_key, Dictionary<string, object> parameters = null)
+    public void LogEvent(string eventKey, Dictionary<string, object> parameters = null)
     {
         // A null or empty parameter set still logs the event, with an empty bundle.
         var bundle = new global::Android.OS.Bundle();
@@ -38,17 +38,17 @@ public class AnalyticsService : IAnalyticsService
         {
             foreach (var pair in parameters) 
             {
-                ResolveAndPutParamter(bundle, pair.Key, pair.Value);
+                ResolveAndPutParameter(bundle, pair.Key, pair.Value);
             }
         }
     
-        Analytics?.LogEvent(event_key, bundle);
+        Analytics?.LogEvent(eventKey, bundle);
     }
     
     /// <summary>
     /// Values of any type not listed here, including null, are skipped without notice.
     /// </summary>
-    private void ResolveAndPutParamter(global::Android.OS.Bundle bundle, string key, object value)
+    private void ResolveAndPutParameter(global::Android.OS.Bundle bundle, string key, object value)
     {
         if (value is string strValue)
         {
