@@ -10,9 +10,9 @@ namespace Belvivik.Vibration
     {
         public TimeSpan DeactivationTime { get; private set; }
 
-        public DeactivationTimerChangedEventArgs(TimeSpan _deactivationTime)
+        public DeactivationTimerChangedEventArgs(TimeSpan deactivationTime)
         {
-            DeactivationTime = _deactivationTime;
+            DeactivationTime = deactivationTime;
         }
     }
 }

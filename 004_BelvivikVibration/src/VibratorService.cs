@@ -34,12 +34,12 @@ namespace Belvivik.Vibration
         /// <summary>
         /// Non-mobile devices are assumed to support amplitude; only the built-in motor is asked.
         /// </summary>
-        public bool HasAmplitudeControl { get => Device is not MobileDevice || (Device as MobileDevice).HasAmplitudeControl; }
+        public bool HasAmplitudeControl { get => Device is not MobileDevice mobileDevice || mobileDevice.HasAmplitudeControl; }
         /// <summary>
         /// Any non-mobile device counts as having a vibrator, so this is false only for a phone
         /// without a motor.
         /// </summary>
-        public bool HasBuildInVibrator { get => Device is not MobileDevice || (Device as MobileDevice).HasBuildInVibrator; }
+        public bool HasBuildInVibrator { get => Device is not MobileDevice mobileDevice || mobileDevice.HasBuildInVibrator; }
 
         private Clock DeactivationTimer { get; } = new Clock();
 
@@ -77,7 +77,7 @@ namespace Belvivik.Vibration
 
             // Sets the field directly, so no DeactivationTimerChanged event is raised during
             // construction. A stored value of 5 gives 00:05:00.
-            _deactivationTime = new TimeSpan(0, Convert.ToInt32(_storage.TimerTimeToElapse), 0);
+            _deactivationTime = new TimeSpan(0, _storage.TimerTimeToElapse, 0);
 
             // One-second ticks; Timer_Tick subtracts exactly this interval each time, so changing
             // it keeps the countdown in step.

@@ -13,10 +13,10 @@ namespace Belvivik.Vibration.Core
 		/// </summary>
 		public TimeSpan TimeElapsed { get; }
 
-		public ClockTickEventArgs(TimeSpan _timeElapsed, DateTime _eventFiredTimeStamp)
+		public ClockTickEventArgs(TimeSpan timeElapsed, DateTime eventFiredTimeStamp)
 		{
-			TimeElapsed = _timeElapsed;
-			EventFiredTimeStamp = _eventFiredTimeStamp;				
+			TimeElapsed = timeElapsed;
+			EventFiredTimeStamp = eventFiredTimeStamp;				
 		}
 
 	}

@@ -131,7 +131,7 @@ namespace Belvivik.Vibration.Core
         {
             if(interval < 0)
             {
-                throw new ArgumentOutOfRangeException(nameof(interval), 0, $"The interval value must not be a negative value.");
+                throw new ArgumentOutOfRangeException(nameof(interval), 0, "The interval value must not be a negative value.");
             }
 
             // The value is clamped into the engine's min and max limits; zero passes the check

@@ -3,7 +3,7 @@ using Belvivik.Vibration.Core;
 namespace Belvivik.Vibration.Motors;
 
 /// <summary>
-/// Inteface to a device motor which provides abilities to control it.
+/// Interface to a device motor which provides abilities to control it.
 /// </summary>
 /// <seealso cref="Belvivik.Vibration.Core.IEngine" />
 public interface IDeviceMotor : IEngine, IDisposable

@@ -149,9 +149,9 @@ public abstract class VibrationMotor : MotorBase
 
     public override void SetPattern(int index, object value)
     {
-        if (value is bool direction)
+        if (value is bool isOn)
         {
-            Pattern.Pattern[index] = direction;
+            Pattern.Pattern[index] = isOn;
 
             return;
         }
@@ -165,9 +165,9 @@ public abstract class VibrationMotor : MotorBase
 
     public override void SetPattern(int index, object value, IPatternValueConverter converter)
     {
-        if (value is bool direction)
+        if (value is bool isOn)
         {
-            Pattern.Pattern[index] = direction;
+            Pattern.Pattern[index] = isOn;
 
             return;
         }

@@ -1,5 +1,3 @@
-using Belvivik.Vibration.Patterns.Converters;
-
 namespace Belvivik.Vibration.Patterns.Converters;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using Belvivik.Utility.Extensions;
-using Belvivik.Vibration.Patterns.Converters;
 
 namespace Belvivik.Vibration.Patterns.Converters;
 

@@ -27,7 +27,7 @@ public class BelvivikPatternSeedData : IEnumerable<BelvivikPattern>
 	public BelvivikPatternSeedData()
 	{
 		// Every seed pattern has IsEditable set to false. Each inner pattern is one
-		// IEnginePattern, and the shown code does not say how they are mapped to motors.
+		// IEnginePattern; a device sets them on its motors in order.
 		belvivikPatterns = new List<BelvivikPattern>()
 		{
 			new()

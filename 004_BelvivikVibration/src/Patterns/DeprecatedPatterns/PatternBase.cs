@@ -6,7 +6,7 @@ namespace Belvivik.Vibration.Patterns.DeprecatedPatterns;
 /// <summary>
 /// Legacy stored pattern format, read only so old saved patterns can be turned into the new ones.
 /// </summary>
-[Obsolete($"Only used for converting old patterns from storage to new ones.")]
+[Obsolete("Only used for converting old patterns from storage to new ones.")]
 public class PatternBase : ObservableObject
 {
     /// <summary>

@@ -6,7 +6,7 @@ namespace Belvivik.Vibration.Patterns.DeprecatedPatterns;
 /// Legacy stored user pattern: one on/off pattern with a name, read only so old saved patterns can
 /// be turned into the new ones.
 /// </summary>
-[Obsolete($"Only used for converting old patterns from storage to new ones.")]
+[Obsolete("Only used for converting old patterns from storage to new ones.")]
 public class VibrationPattern : PatternBase
 {
     /// <summary>
