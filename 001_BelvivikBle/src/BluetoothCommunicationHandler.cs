@@ -26,9 +26,9 @@ public class BluetoothCommunicationHandler
     /// Counts are 0 when the command is unsupported, so callers can size per-motor lists without
     /// checking first. When supported, a missing FeatureCount makes .Value throw.
     /// </summary>
-    public int VibrationMotorCount => CanSendVibrateCommand ? (int)_clientDevice.GetMessageAttributes<VibrateCmd>().FeatureCount!.Value! : 0;
-    public int LinearMotorCount => CanSendLinearCommand ? (int)_clientDevice.GetMessageAttributes<LinearCmd>().FeatureCount!.Value! : 0;
-    public int RotationMotorCount => CanSendRotateCommand ? (int)_clientDevice.GetMessageAttributes<RotateCmd>().FeatureCount!.Value! : 0;
+    public int VibrationMotorCount => CanSendVibrateCommand ? (int)_clientDevice.GetMessageAttributes<VibrateCmd>().FeatureCount.Value : 0;
+    public int LinearMotorCount => CanSendLinearCommand ? (int)_clientDevice.GetMessageAttributes<LinearCmd>().FeatureCount.Value : 0;
+    public int RotationMotorCount => CanSendRotateCommand ? (int)_clientDevice.GetMessageAttributes<RotateCmd>().FeatureCount.Value : 0;
 
     public string DeviceName => _clientDevice.Name;
 

@@ -31,7 +31,7 @@ public class BluetoothDeviceManager : DeviceSubtypeManager, IDisposable
     private bool _disposed;
 
     private IButtplugDevice? ConnectedDevice { get; set; }
-    private CancellationTokenSource scanCancelationToken;
+    private CancellationTokenSource _scanCancellationSource;
 
     public BluetoothDeviceManager(IButtplugLogManager aLogManager) : base(aLogManager)
     {
@@ -39,7 +39,7 @@ public class BluetoothDeviceManager : DeviceSubtypeManager, IDisposable
 
         // Resolved from the MAUI service container, so this must be built after the application
         // and its handler exist, or the constructor throws.
-        var adapter = ((Microsoft.Maui.Controls.Application.Current as Microsoft.Maui.IApplication))
+        var adapter = (Microsoft.Maui.Controls.Application.Current as Microsoft.Maui.IApplication)
             ?.Handler?.MauiContext
             ?.Services.GetRequiredService<IAdapter>();
         if (adapter is null)
@@ -59,12 +59,12 @@ public class BluetoothDeviceManager : DeviceSubtypeManager, IDisposable
     {
         if (IsScanning() == false)
         {
-            scanCancelationToken?.Dispose();
-            scanCancelationToken = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+            _scanCancellationSource?.Dispose();
+            _scanCancellationSource = new CancellationTokenSource(TimeSpan.FromSeconds(30));
             // DeviceDiscovered is attached only while scanning and is detached on stop and on
             // timeout, so each new scan has one handler.
             _adapter.DeviceDiscovered += DeviceDiscovered;
-            _adapter.StartScanningForDevicesAsync(cancellationToken: scanCancelationToken.Token).Forget();
+            _adapter.StartScanningForDevicesAsync(cancellationToken: _scanCancellationSource.Token).Forget();
         }
     }
 
@@ -73,7 +73,7 @@ public class BluetoothDeviceManager : DeviceSubtypeManager, IDisposable
         if (IsScanning())
         {
             _adapter.DeviceDiscovered -= DeviceDiscovered;
-            scanCancelationToken?.Cancel();
+            _scanCancellationSource?.Cancel();
             _adapter.StopScanningForDevicesAsync().Forget();
             InvokeScanningFinished();
         }

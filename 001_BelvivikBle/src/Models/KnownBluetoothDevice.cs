@@ -16,8 +16,8 @@ public partial class KnownBluetoothDevice
     public Guid BluetoothAddress { get; set; } = Guid.Empty;
 
     /// <summary>
-    /// An empty name gives an empty string, since FirstOrDefault returns '\0' which is then
-    /// converted.
+    /// A null name gives an empty string; an empty name gives "\0", since FirstOrDefault
+    /// returns '\0' there.
     /// </summary>
     [JsonIgnore]
     public string FirstLetterOfName => Name?.FirstOrDefault().ToString() ?? string.Empty;

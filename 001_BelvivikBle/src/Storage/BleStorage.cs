@@ -94,7 +94,7 @@ public class BleStorage : StorageBase, IBleStorage
 
             // Values that already parse as ticks are left as they are; other text is parsed as an
             // invariant-culture date, and unparsable text becomes DateTime.MinValue.
-            if (!long.TryParse(value, out long ticks))
+            if (!long.TryParse(value, out _))
             {
                 if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out DateTime date))
                 {

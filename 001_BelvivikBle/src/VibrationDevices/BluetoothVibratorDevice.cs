@@ -151,9 +151,7 @@ public class BluetoothVibratorDevice : DeviceBase
         {
             // The i-th vibration motor in Motors order maps to channel i of the command, so motor
             // order must match the device's channel order.
-            BleVibrationMotor motor = Motors.Where(motor => motor is BleVibrationMotor)
-                                            .Cast<BleVibrationMotor>()
-                                            .ElementAt(i);
+            BleVibrationMotor motor = Motors.OfType<BleVibrationMotor>().ElementAt(i);
             // Amplitude is scaled from 0-255 to 0-1 with three decimals, e.g. 128 gives 0.502.
             vibratorSpeeds[i] = motor.CurrentPatternValue && !motor.SuppressDeviceMotor
                                     ? Math.Round(motor.CurrentAmplitudeValue / 255.0d, 3, MidpointRounding.AwayFromZero)
@@ -162,9 +160,7 @@ public class BluetoothVibratorDevice : DeviceBase
 
         for (int i = 0; i < rotatorSpeeds.Length; i++)
         {
-            BleRotationMotor motor = Motors.Where(motor => motor is BleRotationMotor)
-                                           .Cast<BleRotationMotor>()
-                                           .ElementAt(i);
+            BleRotationMotor motor = Motors.OfType<BleRotationMotor>().ElementAt(i);
 
             // A stopped or suppressed rotator is sent as speed 0 with direction true; otherwise
             // true means clockwise.
