@@ -38,7 +38,7 @@ namespace Belvivik.Remote {
 
         #region Properties
 
-        private CancellationTokenSource CancellationToken { get; set; }
+        private CancellationTokenSource ConnectionCancellation { get; set; }
 
         #endregion
 
@@ -68,7 +68,7 @@ namespace Belvivik.Remote {
             await HubInstance.StartAsync();
             // The token source is created only after StartAsync succeeds, so StopConnection skips
             // cancelling when start throws.
-            CancellationToken = new CancellationTokenSource();
+            ConnectionCancellation = new CancellationTokenSource();
             return await StartSession(typeof(T));
         }
 
@@ -109,15 +109,15 @@ namespace Belvivik.Remote {
         public async Task StopConnection() {
             // The null-conditional means an unset token source skips cancelling, but the session
             // is still stopped.
-            if (CancellationToken?.IsCancellationRequested == false) {
+            if (ConnectionCancellation?.IsCancellationRequested == false) {
                 try {
-                    CancellationToken.Cancel();
+                    ConnectionCancellation.Cancel();
                 } catch (ObjectDisposedException) {
                     // pass silently, obviously we succeed we the CancellationTokenSource disposed trying to cancel it.
                 }
             }
 
-            await StopRemoteSesssion();
+            await StopRemoteSession();
         }
 
         #region pings
@@ -139,7 +139,7 @@ namespace Belvivik.Remote {
             }
 
             if (success) {
-                await StopRemoteSesssion();
+                await StopRemoteSession();
             } else if (HubInstance != null) {
                 await HubInstance.StopAsync();
             }
@@ -191,9 +191,9 @@ namespace Belvivik.Remote {
         /// The session is registered again before the base handler runs, because after a reconnect
         /// the hub sees a new connection id.
         /// </summary>
-        protected override async Task HandleOnReconnected<T>(string connctionId) {
+        protected override async Task HandleOnReconnected<T>(string connectionId) {
             await StartSession(typeof(T));
-            await base.HandleOnReconnected<T>(connctionId);
+            await base.HandleOnReconnected<T>(connectionId);
         }
 
         #endregion

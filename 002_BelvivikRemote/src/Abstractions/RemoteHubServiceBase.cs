@@ -110,7 +110,7 @@ namespace Belvivik.Remote.Abstractions {
         /// <summary>
         /// Tells the partner that the session ends, closes the connection and forgets the session.
         /// </summary>
-        protected async Task StopRemoteSesssion() {
+        protected async Task StopRemoteSession() {
             StopPing();
 
             if (HubInstance?.State == HubConnectionState.Connected) {
@@ -163,7 +163,7 @@ namespace Belvivik.Remote.Abstractions {
         private void OnPartnerPingTimeout(PingRequest pingRequest) {
             // A request left over from an ended session does not stop the next one.
             if (pingRequest == PingRequest) {
-                StopRemoteSesssion().Forget();
+                StopRemoteSession().Forget();
             }
         }
 
@@ -242,7 +242,7 @@ namespace Belvivik.Remote.Abstractions {
             return Task.CompletedTask;
         }
 
-        protected virtual Task HandleOnReconnected<T>(string connctionId) where T : IRemoteHubService {
+        protected virtual Task HandleOnReconnected<T>(string connectionId) where T : IRemoteHubService {
             return Task.CompletedTask;
         }
 

@@ -6,23 +6,23 @@ using Belvivik.Vibration.Core;
 namespace Belvivik.Remote.Commands;
 
 /// <summary>
-/// Struct to represent changes to the <see cref="IVibrator"/>
+/// Struct to represent changes to the <see cref="Belvivik.Vibration.IVibratorService"/>
 /// to be send remotely
 /// </summary>
 public readonly struct VibratorCommand : IEquatable<VibratorCommand>
 {
-	readonly ChangedElementType et;
-	readonly int? eu;
-	readonly object ev;
+	readonly ChangedElementType _changedElement;
+	readonly int? _motorIndex;
+	readonly object _value;
 
 	/// <summary>
 	/// Power on command
 	/// </summary>
 	public VibratorCommand(bool powerOn)
 	{
-		et = ChangedElementType.PowerSwitch;
-		eu = default;
-		ev = powerOn;
+		_changedElement = ChangedElementType.PowerSwitch;
+		_motorIndex = default;
+		_value = powerOn;
 	}
 	
 	/// <summary>
@@ -30,9 +30,9 @@ public readonly struct VibratorCommand : IEquatable<VibratorCommand>
 	/// </summary>
 	public VibratorCommand(IList<IEnginePattern> patterns)
 	{
-		et = ChangedElementType.Pattern;
-		eu = default;
-		ev = patterns;
+		_changedElement = ChangedElementType.Pattern;
+		_motorIndex = default;
+		_value = patterns;
 	}
 	
 	/// <summary>
@@ -40,9 +40,9 @@ public readonly struct VibratorCommand : IEquatable<VibratorCommand>
 	/// </summary>
 	public VibratorCommand(ChangedElementType changedElementType, int motorIndex, IEnginePattern pattern)
 	{
-		et = changedElementType;
-		eu = motorIndex;
-		ev = pattern;
+		_changedElement = changedElementType;
+		_motorIndex = motorIndex;
+		_value = pattern;
 	}
 	
 	/// <summary>
@@ -50,9 +50,9 @@ public readonly struct VibratorCommand : IEquatable<VibratorCommand>
 	/// </summary>
 	public VibratorCommand(ChangedElementType changedElementType, int motorIndex, MotorCommand motorCommand)
 	{
-		et = changedElementType;
-		eu = motorIndex;
-		ev = motorCommand;
+		_changedElement = changedElementType;
+		_motorIndex = motorIndex;
+		_value = motorCommand;
 	}
 
 	/// <summary>
@@ -61,28 +61,28 @@ public readonly struct VibratorCommand : IEquatable<VibratorCommand>
 	[JsonConstructor]
 	public VibratorCommand(ChangedElementType changedElementType, int? motorIndex, object value)
 	{
-		et = changedElementType;
-		eu = motorIndex;
-		ev = value;
+		_changedElement = changedElementType;
+		_motorIndex = motorIndex;
+		_value = value;
 	}
 		
 	/// <summary>
 	/// The element that changed.
 	/// </summary>
 	[JsonProperty(PropertyName = "changedelementtype")]
-	public ChangedElementType ChangedElement => et;
+	public ChangedElementType ChangedElement => _changedElement;
 
 	/// <summary>
 	/// Changed motor index
 	/// </summary>
 	[JsonProperty(PropertyName = "motorindex")]
-	public int? MotorIndex => eu;
+	public int? MotorIndex => _motorIndex;
 
 	/// <summary>
 	/// The value for the change.
 	/// </summary>
 	[JsonProperty(PropertyName = "value", TypeNameHandling = TypeNameHandling.Auto)]
-	public object Value => ev;
+	public object Value => _value;
 	
 	/// <inheritdoc cref="Enum.HasFlag(Enum)"/>
 	public bool HasFlag(ChangedElementType changedElementType)

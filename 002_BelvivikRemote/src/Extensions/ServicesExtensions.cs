@@ -11,7 +11,7 @@ namespace Belvivik.Remote.Extensions {
         public static MauiAppBuilder ConfigureRemote(this MauiAppBuilder builder) {
             // Transient so each resolution gets its own instance and the preference key name is
             // not overwritten by the main storage service.
-            builder.Services.AddTransient<IStorage, RemoteStorage>(); // has to be instanced every time, so the preferences keyname won't be overridden by the main storage service
+            builder.Services.AddTransient<IStorage, RemoteStorage>();
             builder.Services.AddTransient<IAnalytics, RemoteAnalytics>();
             // A singleton, so every consumer shares one hub connection and its OnDisconnected
             // subscribers.

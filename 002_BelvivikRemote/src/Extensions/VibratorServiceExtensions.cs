@@ -105,18 +105,18 @@ namespace Belvivik.Remote.Extensions {
             if (command.HasFlag(ChangedElementType.Slider) && command.Value is MotorCommand motorCommand) {
                 if (command.MotorIndex.HasValue && motorCommand.ValueIndex.HasValue) {
                     // Slider commands without the Amplitude flag set an interval; with the flag
-                    // they set an amplitude. Both parse the values from their text form.
+                    // they set an amplitude. Both parse the value from its text form.
                     if (!command.HasFlag(ChangedElementType.Amplitude)) {
-                        return () => vibratorService.Device.SetInterval(int.Parse($"{motorCommand.Value}"), overridenMotorIndex ?? command.MotorIndex.Value, int.Parse($"{motorCommand.ValueIndex}"));
+                        return () => vibratorService.Device.SetInterval(int.Parse($"{motorCommand.Value}"), overridenMotorIndex ?? command.MotorIndex.Value, motorCommand.ValueIndex.Value);
                     } else {
-                        return () => vibratorService.Device.SetAmplitude(int.Parse($"{motorCommand.Value}"), overridenMotorIndex ?? command.MotorIndex.Value, int.Parse($"{motorCommand.ValueIndex}"));
+                        return () => vibratorService.Device.SetAmplitude(int.Parse($"{motorCommand.Value}"), overridenMotorIndex ?? command.MotorIndex.Value, motorCommand.ValueIndex.Value);
                     }
                 }
             }
 
             if (command == ChangedElementType.Grid && command.Value is MotorCommand gridMotorCommand) {
                 if (command.MotorIndex.HasValue && gridMotorCommand.ValueIndex.HasValue) {
-                    return () => vibratorService.Device.SetPattern(gridMotorCommand.Value, overridenMotorIndex ?? command.MotorIndex.Value, int.Parse($"{gridMotorCommand.ValueIndex}"));
+                    return () => vibratorService.Device.SetPattern(gridMotorCommand.Value, overridenMotorIndex ?? command.MotorIndex.Value, gridMotorCommand.ValueIndex.Value);
                 }
             }
 
